@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 

@@ -1,4 +1,3 @@
-using Grasshopper.Kernel.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -468,7 +467,7 @@ namespace BATS
                 var imposedDisp = new double[] { item.Displacement.X, item.Displacement.Y, item.Displacement.Z };
 
                 // Plane specification
-                bool hasPlane = !item.plane.Equals(Plane.World_XY); // As far i know, this is the faster way
+                bool hasPlane = !item.plane.Equals(Rhino.Geometry.Plane.WorldXY); // As far i know, this is the faster way
                 var axis = new double[] { item.plane.XAxis.X, item.plane.XAxis.Y, item.plane.XAxis.Z, item.plane.YAxis.X, item.plane.YAxis.Y, item.plane.YAxis.Z, item.plane.ZAxis.X, item.plane.ZAxis.Y, item.plane.ZAxis.Z };
                 supports.Add(new SupportParser(item.Index, item.constraint, imposedDisp, axis, hasPlane));
                 reactions.Add(new ReactionParser(item.Index, undef));

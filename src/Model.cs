@@ -413,8 +413,8 @@ namespace BATS
             legend = new Tuple<List<Color>, List<string>>(new List<Color>(), new List<string>());
             Mesh allMesh = new Mesh();
 
-            //if model mesh -> just print the final model mesh.
-            if (resultType == MembraneResultType.ModelMesh)
+            //if no result (None) -> just print the final model mesh.
+            if (resultType == MembraneResultType.None)
             {
                 foreach (Mesh m in GetMembraneMeshes().Select(x => x.mesh))
                 {
@@ -431,7 +431,7 @@ namespace BATS
                 return allMesh;
             }
 
-            // With ModelMesh already handled above, only the nodal and element-wise modes are
+            // With None already handled above, only the nodal and element-wise modes are
             // accepted. Any other display mode throws.
             switch (displayMode) //visualize element stresses or results.
             {

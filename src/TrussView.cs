@@ -9,7 +9,6 @@ using Rhino.DocObjects;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Data;
 using Rhino.Render;
-using Grasshopper.Kernel.Parameters.Hints;
 using Grasshopper.Kernel.Special;
 using BATS.Misc;
 namespace BATS
@@ -57,7 +56,7 @@ namespace BATS
             pManager.Register_ColourParam("Legend C", "C", "C Values",GH_ParamAccess.list);
             pManager.Register_DoubleParam("Legend T", "T", "T Values", GH_ParamAccess.list);
             pManager.Register_DoubleParam("Average Stress/Force", "Av", "avg", GH_ParamAccess.item);
-            pManager[0].Hidden = true;
+            ((IGH_PreviewObject)pManager[0]).Hidden = true;
 
         }
 

@@ -50,14 +50,14 @@ namespace BATS.Components
             }
             // Attaches value lists to inputs 1 and 2 whose values are enum names, so they match
             // the case-insensitive Enum.Parse in SolveInstance.
-            GHHelpers.AddValueListToDocument(this, document, 1, dictMembrane, valueListWidth: 180, rowHeight: 11);
+            GHHelpers.AddValueListToDocument(this, document, 1, dictMembrane, "Stress Type", 180, 11);
 
             Dictionary<string, string> dictDisplay = new Dictionary<string, string>();
             foreach (DisplayMode mode in Enum.GetValues(typeof(DisplayMode)))
             {
                 dictDisplay[EnumToString.UIString(mode)] = mode.ToString();
             }
-            GHHelpers.AddValueListToDocument(this, document, 2, dictDisplay, valueListWidth: 180, rowHeight: 11);
+            GHHelpers.AddValueListToDocument(this, document, 2, dictDisplay, "Stress View", 180, 11);
 
             base.AddedToDocument(document);
         }

@@ -61,14 +61,14 @@ namespace BATS.Components
             {
                 dictMembrane[EnumToString.UIString(mode)] = mode.ToString();
             }
-            GHHelpers.AddValueListToDocument(this, document, 1, dictMembrane, valueListWidth: 180, rowHeight: 11);
+            GHHelpers.AddValueListToDocument(this, document, 1, dictMembrane, "Preview Type", 180, 11);
 
             Dictionary<string, string> dictDisplay = new Dictionary<string, string>();
             foreach (DisplayMode mode in Enum.GetValues(typeof(DisplayMode)))
             {
                 dictDisplay[EnumToString.UIString(mode)] = mode.ToString();
             }
-            GHHelpers.AddValueListToDocument(this, document, 2, dictDisplay, valueListWidth: 180, rowHeight: 11);
+            GHHelpers.AddValueListToDocument(this, document, 2, dictDisplay, "Display Type", 180, 11);
 
             base.AddedToDocument(document);
         }

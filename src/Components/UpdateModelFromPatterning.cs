@@ -76,7 +76,7 @@ namespace BATS.Components
                 {
                     // A strip name is the patch identifier plus "strip" plus its index, e.g. strip
                     // 0 ends in "strip0". Each strip takes the patch material and cross section.
-                    MembraneStrip strip = new MembraneStrip(meshes.Branches[pointer][s].Value, patch.Identifier + "strip" + s.ToString(), patch.Material, patch.CrossSection);
+                    MembraneStrip strip = new MembraneStrip(meshes.Branches[pointer][s].Value, patch.Identifier + "strip" + s.ToString(), patch.Material, (CrosSec.CroSec_Plane)patch.CrossSection);
 
                     if (planify)
                     {

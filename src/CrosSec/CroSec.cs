@@ -1,7 +1,6 @@
 using Rhino.Geometry;
 using BATS.Interfaces;
 using System;
-using BATS.Utility;
 
 namespace BATS.CrosSec
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
-using BATS.Utility;
 
 namespace BATS.CrosSec
 {

@@ -1,7 +1,6 @@
 using BATS.CrosSec;
 using BATS.Interfaces;
 using BATS.Materials;
-using Rhino.DocObjects;
 using System;
 using System.Linq;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Rhino.Geometry;
 using BATS.Materials;
-using BATS.Utility;
 using BATS.CrosSec;
 
 namespace BATS.Elements

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 using RhinoOBBComputation;
-using BATS.Global_Variables;
-using BATS.Matrices;
-using BATS.Fastenings;
-using BATS.Info;
 using BATS.Interfaces;
 
 namespace BATS.Elements

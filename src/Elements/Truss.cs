@@ -1,7 +1,6 @@
 using Rhino.Geometry;
 using System;
 using System.Linq;
-using BATS.Utility;
 using BATS.Materials;
 using BATS.CrosSec;
 

@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using BATS.Utility;
 using BATS.Materials;
 using BATS.CrosSec;
 

@@ -22,14 +22,14 @@ namespace BATS.Components.Management
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
-            pManager.AddParameter(new Header.Param_Elem(), "New Elements", "Es", "Elements to add", GH_ParamAccess.list);
+            pManager.AddParameter(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Elem(), "New Elements", "Es", "Elements to add", GH_ParamAccess.list);
 
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
-            pManager.RegisterParam(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.RegisterParam(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
         }
 
         /// <summary>
@@ -43,8 +43,8 @@ namespace BATS.Components.Management
                     Misc.TrialHandler.maxDateTime.ToShortDateString() + ".");
                 return;
             }
-            var model = new Header.GH_Model();
-            var elems = new List<Header.GH_Elem>();
+            var model = new GH_Model();
+            var elems = new List<GH_Elem>();
 
             DA.GetData(0, ref model);
             DA.GetDataList(1, elems);
@@ -66,7 +66,7 @@ namespace BATS.Components.Management
 
             }
 
-            DA.SetData(0, new Header.GH_Model(m));
+            DA.SetData(0, new GH_Model(m));
         }
 
         protected override System.Drawing.Bitmap Icon => BATS.Properties.Resources.UpdateModel;

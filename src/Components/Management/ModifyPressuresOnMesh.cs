@@ -23,7 +23,7 @@ namespace BATS.Components.Management
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
             pManager.AddTextParameter("MembranePatch Id", "Id", "MembranePatch to modify pressure", GH_ParamAccess.list);
             pManager.AddNumberParameter("Pressures", "P", "List of pressure value for each MembranPatch face", GH_ParamAccess.tree);
             pManager.AddBooleanParameter("Activate Wrinkling", "W", "", GH_ParamAccess.item, false);
@@ -32,7 +32,7 @@ namespace BATS.Components.Management
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
-            pManager.RegisterParam(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.RegisterParam(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace BATS.Components.Management
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "This component is not available in trial mode.");
                 return;
             }
-            var model = new Header.GH_Model();
+            var model = new GH_Model();
             var ids = new List<string>();
             var pressures = new GH_Structure<GH_Number>();
             bool wrinkle = false;
@@ -86,7 +86,7 @@ namespace BATS.Components.Management
                 }
 
             }
-            DA.SetData(0, new Header.GH_Model(m));
+            DA.SetData(0, new GH_Model(m));
         }
 
         protected override System.Drawing.Bitmap Icon => BATS.Properties.Resources.UpdateModel;

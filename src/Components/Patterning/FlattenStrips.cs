@@ -46,15 +46,15 @@ namespace BATS.Components.Patterning
         }
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
-            pManager.AddParameter(new Components.Header.Param_Options(), "Solver Options", "Options", "BATS Solver Options", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Options(), "Solver Options", "Options", "BATS Solver Options", GH_ParamAccess.item);
 
 
         }
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
-            pManager.RegisterParam(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.RegisterParam(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -62,17 +62,17 @@ namespace BATS.Components.Patterning
             // The preview mesh is reset each solve so strips from earlier runs are not drawn.
             displayMesh = new Mesh();
 
-            Header.GH_Model model = new Header.GH_Model();
-            Header.GH_Options options = new Header.GH_Options(); ;
+            GH_Model model = new GH_Model();
+            GH_Options options = new GH_Options(); ;
 
             if (!DA.GetData(0, ref model)) return;
             if (!DA.GetData(1, ref options)) return;
             // Options and model are duplicated so flattening does not alter the upstream objects.
-            options = (Header.GH_Options)options.Duplicate();
+            options = (GH_Options)options.Duplicate();
             var sOptions = options.Value;
 
             Model m =
-                ((Header.GH_Model)model.Duplicate())
+                ((GH_Model)model.Duplicate())
                 .Value;
 
 
@@ -102,7 +102,7 @@ namespace BATS.Components.Patterning
                 displayMesh.VertexColors.Add(System.Drawing.Color.Aquamarine);
 
 
-            DA.SetData(0, new Header.GH_Model(m));
+            DA.SetData(0, new GH_Model(m));
         }
 
         public override bool IsPreviewCapable => true;

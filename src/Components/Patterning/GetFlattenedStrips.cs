@@ -40,7 +40,7 @@ namespace BATS.Components.Patterning
         }
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
             pManager.AddTextParameter("MeshPatch Ids", "Ids", "The MeshPatch Id's to retrieve the strips (Optional). If none provides returns all strips in the model", GH_ParamAccess.list);
 
             pManager[1].Optional = true;
@@ -63,7 +63,7 @@ namespace BATS.Components.Patterning
                     Misc.TrialHandler.maxDateTime.ToShortDateString() + ".");
                 return;
             }
-            Header.GH_Model model = new Header.GH_Model();
+            GH_Model model = new GH_Model();
             List<string> membraneIds = new List<string>();
 
             if (!DA.GetData(0, ref model)) return;
@@ -72,7 +72,7 @@ namespace BATS.Components.Patterning
             DA.GetDataList(1, membraneIds);
 
             Model m =
-                ((Header.GH_Model)model.Duplicate())
+                ((GH_Model)model.Duplicate())
                 .Value;
 
 

@@ -26,7 +26,7 @@ namespace BATS.Components.PostProcess
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_Model(), "Model", "M", "Model to procede", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Model(), "Model", "M", "Model to procede", GH_ParamAccess.item);
             pManager.AddTextParameter("Path", "P", "Result file path", GH_ParamAccess.item);
             pManager.AddBooleanParameter("Load", "L", "Load", GH_ParamAccess.item);
 
@@ -51,7 +51,7 @@ namespace BATS.Components.PostProcess
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             watch.Restart();
-            var model = new Header.GH_Model();
+            var model = new GH_Model();
             bool animate = false;
             if (DA.GetData(4, ref animate))
             {

@@ -21,7 +21,7 @@ namespace BATS.Components.PreProcess
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_CroSec(), "CroSec", "CS", "Cross Section", GH_ParamAccess.list); ;
+            pManager.AddParameter(new Param_CroSec(), "CroSec", "CS", "Cross Section", GH_ParamAccess.list); ;
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -32,7 +32,7 @@ namespace BATS.Components.PreProcess
             DA.GetData(0, ref thickness);
 
             CrosSec.CroSec crosSec = new CrosSec.CroSec_Plane(thickness);
-            DA.SetData(0, new Header.GH_CroSec(crosSec));
+            DA.SetData(0, new GH_CroSec(crosSec));
         }
 
         protected override System.Drawing.Bitmap Icon => BATS.Properties.Resources.PlaneCrossSection;

@@ -25,14 +25,14 @@ namespace BATS.Components.Solver
         public override void AddedToDocument(GH_Document document)
         {
             var dictMassTuning = new Dictionary<string, int>();
-            foreach (var opt in Enum.GetValues(typeof(Misc.MassTuningOption)))
+            foreach (var opt in Enum.GetValues(typeof(MassTuningOption)))
             {
                 dictMassTuning[opt.ToString()] = (int)opt;
             }
             Misc.GHHelpers.AddValueListToDocument(this, document, 3, dictMassTuning, "MassTuning", 180, 11);
 
             var dictMassUpdate = new Dictionary<string, int>();
-            foreach (var opt in Enum.GetValues(typeof(Misc.MassUpdateOption)))
+            foreach (var opt in Enum.GetValues(typeof(MassUpdateOption)))
             {
                 dictMassUpdate[opt.ToString()] = (int)opt;
             }
@@ -56,7 +56,7 @@ namespace BATS.Components.Solver
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
-            pManager.RegisterParam(new Components.Header.Param_Options(), "Solver Options", "O", "BATS Solver Options", GH_ParamAccess.item);
+            pManager.RegisterParam(new Param_Options(), "Solver Options", "O", "BATS Solver Options", GH_ParamAccess.item);
         }
 
         /// <summary>
@@ -84,22 +84,22 @@ namespace BATS.Components.Solver
             if (!DA.GetData(7, ref report)) return;
 
 
-            // Load steps are read but the literal 1 is passed in that position, and Report is
-            // passed positionally before it.
-            Misc.OptionsParser o = new Misc.OptionsParser(
-                solver_type: Misc.SolverType.DynamicRelaxation,
+            // Report is passed positionally, followed by one implicit iteration.
+            OptionsParser o = new OptionsParser(
+                type: SolverType.DynamicRelaxation,
                 iterations: n_iterations,
                 error: max_error,
-                time_step: time_step,
-                mass_tuning: (Misc.MassTuningOption)mass_tuning,
-                mass_update: (Misc.MassUpdateOption)mass_update,
+                nlFactor: time_step,
+                masstuning: (MassTuningOption)mass_tuning,
+                update: (MassUpdateOption)mass_update,
                 report,
                 1,
-                Misc.DampingMode.KinecticDamping);
-            // The gyration radius is set after construction because the constructor takes no
-            // argument for it.
+                DampingMode.KinecticDamping);
+            // The gyration radius and the load steps are set after construction because the
+            // constructor takes no argument for them.
             o.artificial_gyration_radius = artifical_radius_gyration;
-            DA.SetData(0, new Header.GH_Options(o));
+            o.load_steps = load_steps;
+            DA.SetData(0, new GH_Options(o));
 
         }
 

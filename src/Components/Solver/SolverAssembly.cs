@@ -40,34 +40,34 @@ namespace BATS.Components.Solver
         }
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
-            pManager.AddParameter(new Header.Param_Model(), "Model", "M", "Model to procede", GH_ParamAccess.item);
-            pManager.AddParameter(new Components.Header.Param_Options(), "Solver Options", "O", "BATS Solver Options", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Model(), "Model", "M", "Model to procede", GH_ParamAccess.item);
+            pManager.AddParameter(new Param_Options(), "Solver Options", "O", "BATS Solver Options", GH_ParamAccess.item);
 
         }
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
-            pManager.RegisterParam(new Header.Param_Model(), "Model", "M", "Model to procede", GH_ParamAccess.item);
+            pManager.RegisterParam(new Param_Model(), "Model", "M", "Model to procede", GH_ParamAccess.item);
             pManager.Register_IntegerParam("Iterations", "It", "Number of iterations", GH_ParamAccess.item);
             pManager.Register_DoubleParam("Error", "E", "Error defined by the norm of residual vector", GH_ParamAccess.item);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            Header.GH_Model model = new Header.GH_Model();
-            Header.GH_Options options = new Components.Header.GH_Options();
+            GH_Model model = new GH_Model();
+            GH_Options options = new GH_Options();
             if (!DA.GetData(0, ref model)) return;
             if (!DA.GetData(1, ref options)) return;
             // The options are duplicated because the solve writes iteration count and error back
             // into them; without the copy the upstream settings object would be altered.
-            options = (Header.GH_Options)options.Duplicate();
+            options = (GH_Options)options.Duplicate();
 
-            Misc.OptionsParser opt_parser = options.Value;
+            OptionsParser opt_parser = options.Value;
 
             // The model is solved on a duplicate so the upstream model stays unchanged between
             // recomputes.
             Model m =
-                ((Header.GH_Model)model.Duplicate())
+                ((GH_Model)model.Duplicate())
                 .Value;
 
             // Assembly preparation must run before the analysis; the second argument of
@@ -75,7 +75,7 @@ namespace BATS.Components.Solver
             m.PrepareForAssembly();
             Model output = m.SolveAnalysis(ref opt_parser, true);
 
-            DA.SetData(0, new Header.GH_Model(output));
+            DA.SetData(0, new GH_Model(output));
             // These values are read from the parser after the solve has filled them in, so they
             // must come after SolveAnalysis.
             DA.SetData(1, opt_parser.total_iterations);
