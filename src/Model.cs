@@ -1274,6 +1274,9 @@ namespace BATS
 
             fea_model = new FEAModel(this);
             fea_model.FormFinding(ref options);
+            // The reactions follow this model's supports, sorted and with the beam nodes' fixings;
+            // the returned model reads them in the order of the supports as they were given.
+            fea_model.reactions = config_last.supports.Select(s => fea_model.reactions.First(r => r.node_id == s.Index)).ToArray();
 
             Model model = new Model(fea_model, config_last)
             {
