@@ -91,8 +91,9 @@ namespace BATS.Components
                 pointer++;
             }
 
-            // Runs once, after strips have been added to every patch.
-            m.BuildModel();
+            // Runs once, after strips have been added to every patch; the stress mapping gives
+            // each strip its membranes and carries the analysed stresses onto them.
+            m.BuildModel(true);
             DA.SetData(0, new GH_Model(m));
         }
 

@@ -100,11 +100,11 @@ namespace BATS.Misc
                                   (s2 - s1) * Math.Sin(angle) * Math.Cos(angle)];
 
             // Check for NaN in the current result
-            if (membrane.stress.Any(d => double.IsNaN(d)))
+            if (newStress.Any(d => double.IsNaN(d)))
             {
                 for (int i = 0; i < 3; i++)
                 {
-                    membrane.stress[i] = 0;
+                    newStress[i] = 0;
                 }
             }
 

@@ -23,21 +23,6 @@ namespace BATS.Components.Patterning
           : base("Get Flattened Strips", "GetFlatStrip", "Get the flattened model membrane strips", "BATS", "6.Patterning")
         { }
 
-        public override void AddedToDocument(GH_Document document)
-        {
-            if (Params.Input[1].SourceCount == 0)
-            {
-                Attributes.ExpireLayout();
-                Attributes.PerformLayout();
-
-                Solver.DRSolverSettings option = new Solver.DRSolverSettings();
-                document.AddObject(option, true, int.MaxValue);
-                Params.Input[1].AddSource(option.Params.Output[0]);
-                var pivot = Params.Input[1].Attributes.Pivot;
-                option.Attributes.Pivot = new System.Drawing.PointF(pivot.X - 300, pivot.Y - 11);
-            }
-            base.AddedToDocument(document);
-        }
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddParameter(new Param_Model(), "Model", "Model", "Model to procede", GH_ParamAccess.item);
