@@ -193,11 +193,16 @@ namespace BATS.Elements
 
             switch (result)
             {
+                // Two-point beams interpolate their nodes linearly, as in Plane.
                 case Result.Displacement:
-                    value = InterpolationNode.interpolateValue(relPos, Nodes.Select(n => this.GetDirection(direction, n.Displacement.ToArray())).ToArray());
+                    value = Points.Length == 2
+                        ? GetDirection(direction, InterpolationNode.InterpolatedNodeLinear(relPos, Nodes).Displacement)
+                        : InterpolationNode.interpolateValue(relPos, Nodes.Select(n => this.GetDirection(direction, n.Displacement.ToArray())).ToArray());
                     break;
                 case Result.Rotation:
-                    value = InterpolationNode.interpolateValue(relPos, Nodes.Select(n => this.GetDirection(direction, n.Rotation.ToArray())).ToArray());
+                    value = Points.Length == 2
+                        ? GetDirection(direction, InterpolationNode.InterpolatedNodeLinear(relPos, Nodes).Rotation)
+                        : InterpolationNode.interpolateValue(relPos, Nodes.Select(n => this.GetDirection(direction, n.Rotation.ToArray())).ToArray());
                     break;
                 case Result.Normal:
                     value = linearInterpolate(relPos, Normal, direction);

@@ -50,6 +50,22 @@ namespace BATS.Tests
             }
         }
 
+        [RhinoFact]
+        public void FormFoundShapeStaysPutInTheFollowingAnalysis()
+        {
+            var (doc, model) = Star();
+            var ff = FormFind(doc, model, 10);
+            var nr = SolverTests.Solve(doc, ff, SolverTests.NR(doc, error: 1e-6));
+            var dr = SolverTests.Solve(doc, ff, SolverTests.DR(doc, error: 1e-6));
+            doc.Solve();
+            foreach (var solve in new[] { nr, dr })
+            {
+                Model analysed = solve.One<GH_Model>(0).Value;
+                Assert.All(analysed.nodes, n => Assert.True(n.Displacement.Length < 1e-6, n.Displacement.ToString()));
+                Assert.All(analysed.elements.Values.OfType<Truss>(), t => Assert.Equal(100, t.normal_force, 4));
+            }
+        }
+
         /// <summary>A 2 x 2 square membrane of 8 x 8 quads whose edge nodes are held on z = h(x, y); the inner nodes start flat.</summary>
         static (GH_Document, GH_Component, GH_Component) Membrane(Func<double, double, double> h, double s1, double s2, Vector3d director, int iterations)
         {
