@@ -33,7 +33,6 @@ namespace Grasshopper.Kernel.Data
 
         public IList<GH_Path> Paths => paths;
         public IList<List<T>> Branches => branches;
-        public int DataCount => branches.Sum(b => b.Count);
         public List<T> get_DataList(int index) => branches[index];
         IList<IGH_Goo> IGH_Structure.Branch(int index) => branches[index].Cast<IGH_Goo>().ToList();
 
@@ -68,8 +67,6 @@ namespace Grasshopper
         readonly List<List<T>> branches = new List<List<T>>();
 
         public IList<GH_Path> Paths => paths;
-        public int BranchCount => branches.Count;
-        public List<T> Branch(GH_Path path) => branches[paths.IndexOf(path)];
         IList IGH_DataTree.Branch(int index) => branches[index];
 
         public void Add(T data, GH_Path path)

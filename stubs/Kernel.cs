@@ -207,7 +207,6 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
