@@ -167,7 +167,7 @@ namespace Grasshopper.Kernel
                     {
                         T converted = Convert(goo);
                         if (converted == null)
-                            (owner ?? this).AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Data conversion failed from {goo?.TypeName} to {typeof(T).Name}");
+                            Owner.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Data conversion failed from {goo?.TypeName} to {typeof(T).Name}");
                         else data.Append(converted, tree.Paths[b]);
                     }
             }

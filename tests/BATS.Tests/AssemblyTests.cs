@@ -149,6 +149,10 @@ namespace BATS.Tests
             return s;
         }
 
+        /// <summary>One Support component holding the edge vertices of a 4 x 4 grid mesh (5 x 5 vertices).</summary>
+        internal static GH_Component EdgeSupports(GH_Document doc, Mesh grid) =>
+            doc.Place<Support>().Set(0, Enumerable.Range(0, 25).Where(i => i % 5 == 0 || i % 5 == 4 || i < 5 || i > 19).Select(i => (object)new Point3d(grid.Vertices[i])).ToArray());
+
         internal static GH_Component Load(GH_Document doc, Point3d point, Vector3d force) => doc.Place<PointLoad>().Set(0, point).Set(1, force);
 
         internal static GH_Component Assemble(GH_Document doc, IEnumerable<GH_Component> elements, IEnumerable<GH_Component> loads = null,

@@ -123,8 +123,7 @@ namespace BATS.Tests
             mesh.Vertices.SetVertex(12, 0.45, 0.6, 0);
             var doc = Canvas.NewDocument();
             var membrane = AssemblyTests.Membrane(doc, mesh, 2e6, 2e6, thickness: 0.002);
-            var edge = Enumerable.Range(0, 25).Where(i => i % 5 == 0 || i % 5 == 4 || i < 5 || i > 19).Select(i => (object)new Point3d(mesh.Vertices[i])).ToArray();
-            var model = Assemble(doc, new[] { membrane }, supports: new[] { doc.Place<Support>().Set(0, edge) });
+            var model = Assemble(doc, new[] { membrane }, supports: new[] { EdgeSupports(doc, mesh) });
             doc.Solve();
             var options = new OptionsParser { max_iterations = 1 };
             Model found = model.One<GH_Model>(0).Value.DeepClone().SolveFormFinding(ref options);

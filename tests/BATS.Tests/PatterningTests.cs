@@ -51,8 +51,7 @@ namespace BATS.Tests
                 foreach (var v in mesh.Vertices) wide.Vertices.Add(2 * v.X - 1, v.Y - 0.5, c * (2 * v.X - 1) * (v.Y - 0.5));
                 wide.Faces.AddFaces(mesh.Faces);
                 var membrane = Membrane(Doc, wide, s1: s, s2: s, E: 1e6);
-                var edge = Enumerable.Range(0, 25).Where(i => i % 5 == 0 || i % 5 == 4 || i < 5 || i > 19).Select(i => (object)new Point3d(wide.Vertices[i])).ToArray();
-                var model = Assemble(Doc, new[] { membrane }, supports: new[] { Doc.Place<Support>().Set(0, edge) });
+                var model = Assemble(Doc, new[] { membrane }, supports: new[] { EdgeSupports(Doc, wide) });
                 Analysis = Solve(Doc, model, DR(Doc, error: 1e-7));
                 Extract = Doc.Place<ExtractMeshes>();
                 Analysis.Wire(0, Extract, 0);

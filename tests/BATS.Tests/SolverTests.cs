@@ -271,23 +271,24 @@ namespace BATS.Tests
             });
         }
 
-        /// <summary>A square membrane of 4 x 4 triangles pair on four corner posts, under pressure from below.</summary>
-        static (GH_Document doc, GH_Component solve) SolvedMembrane(bool wrinkle = false)
+        /// <summary>A 2 m square membrane of 4 x 4 triangle pairs held along its edges, prestressed and under pressure.</summary>
+        static GH_Component MembraneModel(GH_Document doc)
+        {
+            var mesh = Canvas.Grid(4, 2, triangles: true);
+            return Assemble(doc, new[] { Membrane(doc, mesh, s1: 2e5, s2: 1e5, pressure: 20) }, supports: new[] { EdgeSupports(doc, mesh) });
+        }
+
+        static (GH_Document doc, GH_Component solve) SolvedMembrane()
         {
             var doc = Canvas.NewDocument();
-            var membrane = Membrane(doc, Canvas.Grid(4, 2, triangles: true), s1: 2e5, s2: 1e5, pressure: 20, wrinkle: wrinkle);
-            var edge = Enumerable.Range(0, 25).Where(i => i % 5 == 0 || i % 5 == 4 || i < 5 || i > 19).Select(i => (object)new Point3d(0.5 * (i % 5), 0.5 * (i / 5), 0)).ToArray();
-            var model = Assemble(doc, new[] { membrane }, supports: new[] { doc.Place<Support>().Set(0, edge) });
-            return (doc, Solve(doc, model, DR(doc)));
+            return (doc, Solve(doc, MembraneModel(doc), DR(doc)));
         }
 
         [RhinoFact]
         public void SolveAnalysisOfAMembraneWithDRAndNRSettings()
         {
             var doc = Canvas.NewDocument();
-            var membrane = Membrane(doc, Canvas.Grid(4, 2, triangles: true), s1: 2e5, s2: 1e5, pressure: 20);
-            var edge = Enumerable.Range(0, 25).Where(i => i % 5 == 0 || i % 5 == 4 || i < 5 || i > 19).Select(i => (object)new Point3d(0.5 * (i % 5), 0.5 * (i / 5), 0)).ToArray();
-            var model = Assemble(doc, new[] { membrane }, supports: new[] { doc.Place<Support>().Set(0, edge) });
+            var model = MembraneModel(doc);
             var dr = Solve(doc, model, DR(doc));
             var nr = Solve(doc, model, NR(doc, error: 1e-6, loadSteps: 5));
             doc.Solve();
