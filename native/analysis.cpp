@@ -72,7 +72,8 @@ void add_beam(Model& m, const ElementParser& e, int owner, const std::vector<int
     std::vector<double> len;
     double total = 0;
     for (size_t s = 0; s + 1 < ids.size(); ++s) total += len.emplace_back(norm(m.X0[ids[s + 1]] - m.X0[ids[s]]));
-    double gauss[2] = {0.5 - 0.5 / std::sqrt(3.0), 0.5 + 0.5 / std::sqrt(3.0)}, start = 0;
+    // results at the two Gauss points of the beam; a 2-node beam gives its mid-length value twice
+    double g = ids.size() == 2 ? 0 : 0.5 / std::sqrt(3.0), gauss[2] = {0.5 - g, 0.5 + g}, start = 0;
     for (size_t s = 0; s < len.size(); ++s) {
         Part p;
         p.kind = 2; p.owner = owner; p.nn = 2;

@@ -273,9 +273,10 @@ namespace BATS
                         membrane.UpdateElement();
                         break;
 
-                    // Beam results hold 12 values per element: 0-2 normal force at the first end,
-                    // 3-5 moment at the first end, 6-8 normal force at the second end, 9-11 moment
-                    // at the second end. Strains and curvatures use the same layout.
+                    // Beam results hold 12 values per element: 0-2 normal force at the first Gauss
+                    // point, 3-5 moment there, 6-8 normal force at the second, 9-11 moment there;
+                    // a 2-node beam has its mid-length values in both. Strains and curvatures use
+                    // the same layout.
                     case Beam beam:
                         beam.Normal = new Vector3d[]
                         {

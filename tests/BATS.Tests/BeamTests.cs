@@ -62,11 +62,12 @@ namespace BATS.Tests
             Supp clamp = m.supports.Single();
             Assert.Equal(new[] { 0, 0, 1000.0 }, clamp.force_reactions, new ToleranceComparer(1e-3));
             Assert.Equal(new[] { 0, -1000 * L, 0 }, clamp.moment_reactions, new ToleranceComparer(1e-3));
-            // the bending moment at the Gauss points of the first beam: P (L - s)
+            // the bending moment of the first 2-node beam, at its mid-length in both halves: P (L - s)
             Beam first = m.elements.Values.OfType<Beam>().OrderBy(b => b.Nodes[0].Point.X).First();
-            double s = 0.25 - 0.25 / Math.Sqrt(3);
+            double s = 0.25;
+            Assert.Equal(first.Moment[0], first.Moment[1]);
             Assert.Equal(1000 * (L - s), Math.Abs(first.Moment[0].Y), 3);
-            Assert.Equal(1000 * (L - s) / (E * Iy), Math.Abs(first.Curvature[0].Y), 9);
+            Assert.Equal(1000 * (L - s) / (E * Iy), Math.Abs(first.Curvature[1].Y), 9);
         }
 
         [RhinoFact]
@@ -132,11 +133,12 @@ namespace BATS.Tests
                     Assert.Equal(view.Out<double>(2).Count, view.Out<System.Drawing.Color>(1).Count);
                 }
                 // the legend runs from the largest value down: the tip's deflection (the patch's ends are
-                // extrapolated from its last element), the clamp's moment
+                // extrapolated from its last element), the clamp's moment down to none at the tip
                 double tip = 1000 * L * L * L / (3 * E * Iy);
                 Assert.Equal(tip, views[(Result.Displacement, Direction.All)].Out<double>(2).First(), 0.06 * tip);
                 Assert.Equal(-tip, views[(Result.Displacement, Direction.Z)].Out<double>(2).Last(), 0.06 * tip);
-                Assert.Equal(1000 * L, views[(Result.Moment, Direction.All)].Out<double>(2).First(), 1000 * L / 10);
+                Assert.Equal(1000 * L, views[(Result.Moment, Direction.All)].Out<double>(2).First(), 1000 * L / 1000);
+                Assert.Equal(0, views[(Result.Moment, Direction.All)].Out<double>(2).Last(), 1000 * L / 1000);
             }
         }
 
