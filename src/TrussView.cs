@@ -278,9 +278,9 @@ namespace BATS
             foreach (double v in values)
             {
 
-                // Maps each value onto 0 to 1 across the range, e.g. 25 in a range of 10 to 40
-                // gives 0.5; when every value is equal the divisor is zero.
-                double interpolationConstant1 = (v - minV) / (maxV - minV);
+                // Maps each value onto 1 to 0 across the range, as the legend does, e.g. 10 in a
+                // range of 10 to 40 gives 1; when every value is equal the divisor is zero.
+                double interpolationConstant1 = 1 - (v - minV) / (maxV - minV);
 
                 colors.Add(DisplayUtils.colorInterpolation(DisplayUtils.StandardColors, interpolationConstant1));
 
@@ -349,8 +349,8 @@ namespace BATS
             ii = 0;
             foreach (var capPt in tmCaps)
             {
-                // Unlike the line colours this is inverted, so the largest displacement maps to 0
-                // and the smallest to 1.
+                // As for the line colours, the largest displacement maps to 0 and the smallest
+                // to 1.
                 double interpolationConstant1 = 1 - (nodes[c.Nodes[ii].Index].Displacement.Length - minV) / (maxV - minV);
 
                 foreach (int i in capPt)

@@ -246,6 +246,13 @@ namespace BATS.Tests
             var display = new DisplayPipeline();
             views[1].DrawViewportWires(new GH_PreviewArgs(display));
             Assert.Equal(4, display.Drawn.Count(d => d.Call == "DrawLine"));
+            // each line takes the legend's colour at its stress: the x cable (least prestress) the first, the y cable the last
+            var legend = views[1].Out<System.Drawing.Color>(2);
+            foreach (var (_, line, color, _) in display.Drawn)
+            {
+                var expected = Math.Abs(((Line)line).Direction.X) > 0.5 ? legend.First() : legend.Last();
+                Assert.True(Math.Abs(color.R - expected.R) + Math.Abs(color.G - expected.G) + Math.Abs(color.B - expected.B) < 6, $"{color} {expected}");
+            }
         }
 
         [RhinoFact]
