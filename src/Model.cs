@@ -742,15 +742,15 @@ namespace BATS
 
             //Values thresshold.
             var minVal = vals.Min();
-            // If any value is negative, the lower bound becomes -maxValue so that the scale is
-            // symmetric. With maxValue left at 0, both bounds are 0 whenever the maximum of the
-            // data is also 0.
+            // A maxValue of 0 means the largest nodal value is used as the upper bound, or the
+            // largest magnitude when any value is negative.
+            var maxVal = (maxValue != 0) ? maxValue : minVal < 0 ? vals.Max(x => Math.Abs(x)) : vals.Max();
+            // If any value is negative, the lower bound becomes -maxVal so that the scale is
+            // symmetric.
             if (vals.Min() < 0)
-                minVal = -maxValue;
+                minVal = -maxVal;
             else
                 minVal = vals.Min();
-            // A maxValue of 0 means the largest nodal value is used as the upper bound.
-            var maxVal = (maxValue != 0) ? maxValue : vals.Max();
 
             //Legend values
             legend = GetLegend((double)minVal, (double)maxVal, TrialHandler.IsTrialActive ? 3 : 10);

@@ -177,6 +177,9 @@ namespace BATS.Tests
             chain.Doc.Objects.OfType<GH_ValueList>().First(l => view.Params.Input[1].Sources.Contains(l)).SelectItem(2);
             chain.Doc.Objects.OfType<GH_ValueList>().First(l => view.Params.Input[2].Sources.Contains(l)).SelectItem(1);
             chain.Flatten.Wire(0, view, 0);
+            var nodal = chain.Doc.Place<FlatteningView>().Set(3, 1);
+            chain.Doc.Objects.OfType<GH_ValueList>().First(l => nodal.Params.Input[1].Sources.Contains(l)).SelectItem(3);
+            chain.Flatten.Wire(0, nodal, 0);
             chain.Flatten.ExpireSolution(true);
             BehindTrial(view, () =>
             {
@@ -187,6 +190,13 @@ namespace BATS.Tests
                 view.DrawViewportWires(new GH_PreviewArgs(display));
                 Assert.Equal(8, ((Mesh)display.Drawn[0].Geometry).Faces.Count);
                 Assert.True(view.ClippingBox.IsValid);
+                // node-wise, the second principal stresses of the compensated strip are all negative: the
+                // symmetric scale covers them
+                var values = strip.FlatteningModel.nodes.Select(n => n.NodalPrincipalStresses[1]).ToList();
+                var legend = nodal.Out<double>(1);
+                Assert.True(values.Max() < 0);
+                Assert.InRange(values.Min(), legend.First(), legend.Last());
+                Assert.Equal(-legend.First(), legend.Last(), 6);
             });
         }
 
