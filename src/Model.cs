@@ -654,8 +654,9 @@ namespace BATS
                 // Wrinkling codes are drawn as flat categories. They are not normalised, and this
                 // legend replaces the numeric one.
                 maxV = 2.0;
+                // The colours run in reverse, as GetLegend's do, since the views reverse them.
                 legend = new Tuple<List<Color>, List<string>>(
-                    new List<Color>() { Color.WhiteSmoke, Color.LightGray, Color.DarkGray },
+                    new List<Color>() { Color.DarkGray, Color.LightGray, Color.WhiteSmoke },
                     new List<string> { "Taut", "Wrinkled", "Slackened" }
                     );
             }

@@ -340,6 +340,10 @@ namespace BATS.Tests
                 Assert.Equal(mesh.Vertices.Count, mesh.VertexColors.Count);
                 Assert.Equal(result == MembraneResultType.Wrinkling ? 3 : Canvas.TrialOver ? 4 : 11, view.Out<string>(2).Count);
             }
+            // every element is taut, drawn in the colour that the wrinkling legend pairs with "Taut"
+            var wrinkling = views.Single(v => v.result == MembraneResultType.Wrinkling).view;
+            var taut = wrinkling.Out<System.Drawing.Color>(1)[wrinkling.Out<string>(2).IndexOf("Taut")];
+            Assert.All(wrinkling.One<Mesh>(0).VertexColors, c => Assert.Equal(taut.ToArgb(), c.ToArgb()));
             var first = views.First(v => v.result == MembraneResultType.FirstPrincipalStress && v.mode == DisplayMode.ElementStress).view;
             double max = m.elements.Values.OfType<Membrane>().Max(e => e.principal_stress[0]);
             Assert.Equal(max, double.Parse(first.Out<string>(2).Last()), 6);
