@@ -48,7 +48,7 @@ namespace BATS.Components
             double d = 0;
 
             if (!DA.GetData(0, ref name)) return;
-            if (!DA.GetData(1, ref type)) return;
+            DA.GetData(1, ref type);
             if (!DA.GetData(2, ref G)) return;
             if (!DA.GetData(3, ref E)) return;
             if (!DA.GetData(4, ref v)) return;

@@ -71,9 +71,13 @@ namespace BATS.Tests
         {
             var doc = Canvas.NewDocument();
             var mat = doc.Place<Mat_Isotropic>().Set(0, "PTFE").Set(2, 1e9).Set(3, 4e8).Set(4, 0.35).Set(5, 1500);
+            var untyped = doc.Place<Mat_Isotropic>().Set(1);
             doc.Solve();
             var m = Assert.IsType<IsoMaterial>(mat.One<GH_Mat>(0).Value);
             Assert.Equal(("PTFE", 1e9, 4e8, 0.35, 1500.0), (m.name, m.E, m.G, m.mi, m.pk));
+            // Type is optional: emptied, the material still comes out
+            var u = Assert.IsType<IsoMaterial>(untyped.One<GH_Mat>(0).Value);
+            Assert.Equal(("PVCFabric", "", 210e9), (u.name, u.type, u.E));
         }
 
         [Fact]
