@@ -67,7 +67,7 @@ namespace BATS
             if (!DA.GetData(5, ref nN)) { return; }
 
             Polyline polyline;
-            crv.TryGetPolyline(out polyline);
+            if (!crv.TryGetPolyline(out polyline)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The element curve is not a polyline."); return; }
 
             // The element takes the material and section values as they are, without duplicating
             // them.

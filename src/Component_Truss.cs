@@ -68,7 +68,7 @@ namespace BATS
             if (!DA.GetData(5, ref type)) { return; }
 
             Polyline polyline;
-            crv.TryGetPolyline(out polyline);
+            if (!crv.TryGetPolyline(out polyline)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The truss curve is not a polyline."); return; }
 
             // The polyline is passed on as TryGetPolyline produced it from the input curve.
             Elements.TrussPatch pat = new Elements.TrussPatch(

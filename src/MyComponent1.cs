@@ -35,7 +35,7 @@ namespace BATS
       var inMesh = new Mesh();
       double start_angle = 0;
 
-      DA.GetData(0, ref inMesh);
+      if (!DA.GetData(0, ref inMesh) || inMesh.Faces.Count == 0) return;
       DA.GetData(1, ref start_angle);
 
       List<List<int>> faces = new List<List<int>>();
@@ -61,15 +61,13 @@ namespace BATS
       inMesh.UnifyNormals();
       foreach (var f in inMesh.Faces)
       {
-        faces.Add(new List<int> { f.A, f.B, f.C });
+        // A quad keeps its fourth vertex, so its edges are AB, BC, CD and DA.
+        faces.Add(f.IsQuad ? new List<int> { f.A, f.B, f.C, f.D } : new List<int> { f.A, f.B, f.C });
         var AB_BC_CA = new List<List<int>>();
-        AB_BC_CA.Add(new List<int> { f.A, f.B });
-        AB_BC_CA.Add(new List<int> { f.B, f.C });
-        AB_BC_CA.Add(new List<int> { f.C, f.A });
+        for (int k = 0; k < faces[x].Count; k++)
+          AB_BC_CA.Add(new List<int> { faces[x][k], faces[x][(k + 1) % faces[x].Count] });
         neighbours.Add(AB_BC_CA);
-        vert_faces[f.A].Add(x);
-        vert_faces[f.B].Add(x);
-        vert_faces[f.C].Add(x);
+        foreach (var v in faces[x]) vert_faces[v].Add(x);
         x++;
       }
       x = 0;
@@ -88,7 +86,7 @@ namespace BATS
             var AB_found = false;
             if (near_face != x)
             {
-              for (int y = 0; y < 3; y++)
+              for (int y = 0; y < faces[near_face].Count; y++)
               {
                 if (faces[near_face][y] == B)
                 {
@@ -120,9 +118,9 @@ namespace BATS
       AB.Rotate(angs[0], inMesh.FaceNormals[0]);
       AB.Unitize();
       Deds[0] = AB;
-      // Breadth-first spread from face 0. Capped at 1000 rounds so a mesh with faces that cannot
-      // be reached does not loop forever; those faces keep angle 0 and a zero vector.
-      while (n < inMesh.Faces.Count && s < 1000)
+      // Breadth-first spread from face 0, until every face is reached or no new face is; faces
+      // that cannot be reached keep angle 0 and a zero vector.
+      while (n < inMesh.Faces.Count && ProcessingQueue.Count > 0)
       {
         tempQueue = new List<int>();
         foreach (int face in ProcessingQueue)
@@ -146,9 +144,9 @@ namespace BATS
               int count_vert = 0;
               // Collects the two vertices shared with the neighbour, which are the ends of the
               // common edge used as the hinge axis.
-              for (int i = 0; i < 3; i++)
+              for (int i = 0; i < faces[face].Count; i++)
               {
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < faces[near_face].Count; j++)
                 {
                   if (faces[face][i] == faces[near_face][j])
                     if (count_vert == 0)

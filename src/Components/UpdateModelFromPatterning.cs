@@ -55,8 +55,8 @@ namespace BATS.Components
             Model m = (model.Duplicate() as GH_Model).Value;
 
             // The nth branch is paired with the nth ID, so IDs must come in the same order as the
-            // mesh branches.
-            if (meshes.Branches.Count != m.membranePatches.Count)
+            // mesh branches, one of each for every membrane patch.
+            if (meshes.Branches.Count != m.membranePatches.Count || membraneKEYS.Count != meshes.Branches.Count)
             {
                 throw new Exception("provided branches does not match the number of membrane patches");
             }

@@ -175,7 +175,10 @@ namespace BATS.Tests
             var doc = Canvas.NewDocument();
             var truss = Truss(doc, Canvas.Line(0, 0, 0, 1, 0, 0, 1, 2, 0), stress: 5e6);
             var cable = Truss(doc, Canvas.Line(0, 0, 0, 0, 0, 3), type: 1);
+            var arc = Truss(doc, Canvas.Line(0, 0, 0, 1, 0, 0)).Set(1, new Arc(Plane.WorldXY, 1, Math.PI).ToNurbsCurve());
             doc.Solve();
+            Assert.Empty(arc.Out<GH_Elem>(0));
+            Assert.Contains("not a polyline", Assert.Single(arc.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
             var trusses = ((TrussPatch)truss.One<GH_Elem>(0).Value).Trusses;
             Assert.Equal(new[] { 1.0, 2.0 }, trusses.Select(t => t.lenght));
             Assert.All(trusses, t => Assert.Equal((5e6, 0), (t.initial_stress, t.type)));
@@ -196,7 +199,12 @@ namespace BATS.Tests
             var linear = Beam(Canvas.Line(0, 0, 0, 1, 0, 0, 2, 0, 0), 2);
             var quadratic = Beam(Canvas.Line(0, 0, 0, 1, 0, 0, 2, 0, 0, 3, 0, 0, 4, 0, 0), 3);
             var wrong = Beam(Canvas.Line(0, 0, 0, 1, 0, 0, 2, 0, 0, 3, 0, 0), 3);
+            var arc = doc.Place<Component_Beam>().Set(1, new Arc(Plane.WorldXY, 1, Math.PI).ToNurbsCurve()).Set(5, 2);
+            doc.Place<CS_Rect>().Wire(0, arc, 2);
+            Material(doc).Wire(0, arc, 3);
             doc.Solve();
+            Assert.Empty(arc.Out<GH_Elem>(0));
+            Assert.Contains("not a polyline", Assert.Single(arc.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
             Assert.Equal(new[] { 2, 2 }, ((BeamPatch)linear.One<GH_Elem>(0).Value).elements.Select(b => b.Points.Length));
             var beams = ((BeamPatch)quadratic.One<GH_Elem>(0).Value).elements;
             Assert.Equal(new[] { 3, 3 }, beams.Select(b => b.Points.Length));
@@ -342,6 +350,11 @@ namespace BATS.Tests
             Assert.Equal(8, directions.Count);
             var start = new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0);
             Assert.All(directions, d => Assert.True((d - start).Length < 1e-9, d.ToString()));
+            // quads: each shares its four edges, and the direction reaches every one
+            var quads = doc.Place<MyComponent1>().Set(0, Canvas.Grid(3, 1)).Set(1, Math.PI / 6);
+            doc.Solve();
+            Assert.Equal(9, quads.Out<Vector3d>(0).Count);
+            Assert.All(quads.Out<Vector3d>(0), d => Assert.True((d - start).Length < 1e-9, d.ToString()));
         }
     }
 }

@@ -100,6 +100,13 @@ namespace BATS.Tests
             ids.Update.Set(2, "patch 1").ExpireSolution(true);
             Assert.Empty(ids.Update.Out<GH_Model>(0));
             Assert.Single(ids.Update.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+
+            // one branch of strips but two ids
+            var twice = new Chain(0.2, 1e4, solve: false);
+            string id = twice.Extract.Out<string>(1).Single();
+            twice.Update.Params.Input[2].Sources.Clear();
+            twice.Update.Set(2, id, id).ExpireSolution(true);
+            Assert.Contains("does not match the number of membrane patches", twice.Update.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
         }
 
         [RhinoFact]

@@ -57,11 +57,12 @@ namespace BATS.Components.Management
 
             var m = model.Value.DeepClone();
             var pressures_branches = pressures.Branches;
-            // Ids and pressure branches are paired by position, so branch i must belong to id i.
+            // Ids and pressure branches are paired by position, so branch i must belong to id i; ids
+            // past the last branch take the last branch.
             for (int i = 0; i < ids.Count; i++)
             {
                 var id = ids[i];
-                var pressure_branch = pressures_branches[i].Select(n => n.Value).ToList();
+                var pressure_branch = pressures_branches[Math.Min(i, pressures_branches.Count - 1)].Select(n => n.Value).ToList();
                 int j = 0;
 
                 // An unknown id returns the original input model and drops all changes, including
@@ -73,12 +74,12 @@ namespace BATS.Components.Management
                 }
 
                 // Pressures are taken in the patch's element order, counting membrane elements
-                // only; the branch needs at least one value per membrane element.
+                // only; elements past the last value take the last value.
                 foreach (var membraneEleId in membrane.elementsIds)
                 {
                     if (m.elements[membraneEleId] is Elements.Membrane membraneEle)
                     {
-                        membraneEle.pressure = pressure_branch[j];
+                        membraneEle.pressure = pressure_branch[Math.Min(j, pressure_branch.Count - 1)];
                         membraneEle.wrinkle_active = wrinkle;
                         j++;
                     }
