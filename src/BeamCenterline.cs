@@ -42,7 +42,8 @@ namespace BATS
             if (!DA.GetData(0, ref ghModel))
                 return;
 
-            ghModel.Duplicate();
+            // The polylines are rebuilt on a copy, so the upstream model stays as it is.
+            ghModel = (GH_Model)ghModel.Duplicate();
 
             // Only BeamPatch entries are visualised; other patch types in linearPatches are
             // skipped.

@@ -150,8 +150,8 @@ namespace BATS
         
             var allValues = quad.SelectMany(a=>a).ToList();
         
-            // Min and Max throw on an empty sequence, so a model with no beam patches stops the
-            // solve here.
+            // A model with no beam patches has no values and gives no output.
+            if (allValues.Count == 0) return;
             var searchInterval = new Interval(allValues.Min(), allValues.Max());
         
             for (int i = 0; i < quad.Count; i++) 

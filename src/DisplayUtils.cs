@@ -74,8 +74,7 @@ namespace BATS
                     mesh.VertexColors.Add(color);
                 }
 
-                // The cap faces use vertices 0 to 3, so they assume a four-point cross-section
-                // shape.
+                // Each cap face takes the first four points of its station.
                 if (i == 0)
                 {
                     var face = new MeshFace(0, 1, 2, 3);
@@ -103,7 +102,7 @@ namespace BATS
 
                     if (i == 1)
                     {
-                        var face = new MeshFace(4 * i, 4 * i + 1, 4 * i + 2, 4 * i + 3);
+                        var face = new MeshFace(n * i, n * i + 1, n * i + 2, n * i + 3);
                         mesh.Faces.AddFace(face);
                     }
                 }
@@ -188,7 +187,7 @@ namespace BATS
                     
                     if ( i == values.Length - 1 )
                     {
-                        var face = new MeshFace(4 * i, 4 * i + 1, 4 * i + 2, 4 * i + 3);
+                        var face = new MeshFace(n * i, n * i + 1, n * i + 2, n * i + 3);
                         mesh.Faces.AddFace(face);
                     }
                 
@@ -383,11 +382,10 @@ namespace BATS
                             crossShapeSize * (s - 1)));
                         currentMesh.Faces.AddFaces(faces);
 
-                        // The end cap uses indices 4*s to 4*s+3, which matches the section offset
-                        // only for a four-point shape.
+                        // The end cap starts at the last station's first point, crossShapeSize * s.
                         if (s == samples)
                         {
-                            var face = new MeshFace(4 * s, 4 * s + 1, 4 * s + 2, 4 * s + 3);
+                            var face = new MeshFace(crossShapeSize * s, crossShapeSize * s + 1, crossShapeSize * s + 2, crossShapeSize * s + 3);
                             currentMesh.Faces.AddFace(face);
                         }
                     }

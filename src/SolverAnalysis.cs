@@ -68,7 +68,7 @@ namespace BATS
       DA.SetData(0, new GH_Model(model));
       DA.SetData(1, opt.total_iterations);
       DA.SetData(2, opt.final_error);
-      // This output is labelled as elapsed time but is filled from opt.beta.
+      // BATS++ hands the solve time in ms back in opt.beta.
       DA.SetData(3, opt.beta);
     }
     protected override Bitmap Icon { get { return Resources.Solver; } }

@@ -149,9 +149,6 @@ namespace BATS
 
           var text = new Text3d(string.Format("{0}", Math.Round((vector / scale).Length, 2)), plane, 0.5);
 
-          // In resultant mode the same plane is added twice, so the planes list does not line up
-          // one to one with the vectors.
-          planes.Add(plane);
           vectors.Add(vector);
           texts.Add(text);
           anchors.Add(pt);
@@ -174,7 +171,8 @@ namespace BATS
     public override void DrawViewportWires(IGH_PreviewArgs args)
     {
       // vectors, anchors and texts are filled in step, so they share an index; before the first
-      // solve they are null.
+      // full solve they are null and nothing is drawn.
+      if (vectors == null) return;
       var lines = new Line[vectors.Count];
       for (var i = 0; i < vectors.Count; i++)
       {

@@ -153,8 +153,8 @@ namespace BATS
                     values.Add(m1.nodes[tr.Nodes[1].Index].Displacement.Length);
 
                 }
-                // Min and Max throw on an empty list, so this mode expects at least one Truss
-                // element.
+                // A model with no Truss element has no values and gets no meshes or legend.
+                if (values.Count == 0) return;
                 minV = values.Min();
                 maxV = values.Max();
 
@@ -265,7 +265,9 @@ namespace BATS
                 DA.SetData(4, averageV);
 
 
-            // get legend etc
+            // get legend etc; with no values (no Truss element, or a type outside 0 to 3) there is
+            // no legend and nothing to colour.
+            if (values.Count == 0) return;
             minV = values.Min();
             maxV = values.Max();
 

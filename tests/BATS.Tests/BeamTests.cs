@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BATS.Components;
@@ -20,11 +21,11 @@ namespace BATS.Tests
         const double A = 0.02, Iy = 0.1 * 0.008 / 12, Iz = 0.2 * 0.001 / 12, It = 0.229 * 0.2 * 0.001;
 
         /// <summary>A 2 m cantilever along x of a 0.2 x 0.1 section, clamped at the origin, loaded at its tip.</summary>
-        static (GH_Document, GH_Component) Cantilever(int nodes, Vector3d force, Vector3d moment = default, Vector3d? zAxis = null, string name = "")
+        static (GH_Document, GH_Component) Cantilever(int nodes, Vector3d force, Vector3d moment = default, Vector3d? zAxis = null, string name = "", bool round = false)
         {
             var doc = Canvas.NewDocument();
             var beam = doc.Place<Component_Beam>().Set(1, Canvas.Line(0, 0, 0, 0.5, 0, 0, 1, 0, 0, 1.5, 0, 0, 2, 0, 0).ToNurbsCurve()).Set(4, zAxis ?? Vector3d.ZAxis).Set(5, nodes);
-            doc.Place<CS_Rect>().Set(0, 0.2).Set(1, 0.1).Wire(0, beam, 2);
+            (round ? doc.Place<CS_Circ>().Set(0, 0.1) : doc.Place<CS_Rect>().Set(0, 0.2).Set(1, 0.1)).Wire(0, beam, 2);
             Material(doc, E).Wire(0, beam, 3);
             var tip = doc.Place<PointLoad>().Set(0, new Point3d(L, 0, 0)).Set(1, force).Set(2, moment);
             var model = Assemble(doc, new[] { beam }, new[] { tip }, new[] { Supp(doc, Point3d.Origin) });
@@ -140,6 +141,24 @@ namespace BATS.Tests
                 Assert.Equal(1000 * L, views[(Result.Moment, Direction.All)].Out<double>(2).First(), 1000 * L / 1000);
                 Assert.Equal(0, views[(Result.Moment, Direction.All)].Out<double>(2).Last(), 1000 * L / 1000);
             }
+        }
+
+        [RhinoFact]
+        public void BeamMeshesOfARoundSectionAreCappedAtTheElementEnds()
+        {
+            // the faces across the beam (no spread along x) are its caps: one at each end of every element
+            static List<double> Caps(Mesh mesh) => mesh.Faces.Select(f => new[] { f.A, f.B, f.C, f.D }.Select(i => (double)mesh.Vertices[i].X).ToList())
+                .Where(xs => xs.Max() - xs.Min() < 1e-3).Select(xs => xs[0]).OrderBy(x => x).ToList();
+            var (doc, model) = Cantilever(2, new Vector3d(0, 0, -1000), round: true);
+            var solve = Solve(doc, model, NR(doc));
+            var view = doc.Place<BeamView>();
+            solve.Wire(0, view, 0);
+            doc.Solve();
+            Assert.Equal(new[] { 0, 0.5, 0.5, 1, 1, 1.5, 1.5, 2 }, Caps(view.One<Mesh>(0)), new ToleranceComparer(1e-3));
+            Beam beam = solve.One<GH_Model>(0).Value.elements.Values.OfType<Beam>().OrderBy(b => b.Nodes[0].Point.X).Last();
+            var section = beam.CrossSection;
+            Assert.Equal(new[] { 1.5, 2 }, Caps(DisplayUtils.ColoredMeshFromLine(beam, 0, new Interval(0, 1), section)), new ToleranceComparer(1e-3));
+            Assert.Equal(new[] { 1.5, 2 }, Caps(DisplayUtils.ColoredMeshFromQuadInterp(beam, new[] { 0, 0.5, 1 }, new Interval(0, 1), section)), new ToleranceComparer(1e-3));
         }
 
         [RhinoFact]

@@ -261,6 +261,8 @@ namespace BATS.Tests
             var (doc, solve) = SolvedCableNet();
             var decomposed = doc.Place<SupportView>().Set(2, 0.01);
             var resultant = doc.Place<SupportView>().Set(2, 0.01);
+            // nothing to draw before a solve has given the view its reactions
+            decomposed.DrawViewportWires(new GH_PreviewArgs(new DisplayPipeline()));
             doc.Objects.OfType<GH_ValueList>().Single(l => resultant.Params.Input[1].Sources.Contains(l)).SelectItem(1);
             solve.Wire(0, decomposed, 0);
             solve.Wire(0, resultant, 0);
@@ -271,6 +273,7 @@ namespace BATS.Tests
                 Assert.Equal(reactions, decomposed.Out<Vector3d>(0), new VectorComparer());
                 Assert.Equal(reactions, resultant.Out<Vector3d>(0), new VectorComparer());
                 Assert.Equal(12, decomposed.Out<Plane>(1).Count);
+                Assert.Equal(4, resultant.Out<Plane>(1).Count);
                 var display = new DisplayPipeline();
                 decomposed.DrawViewportWires(new GH_PreviewArgs(display));
                 Assert.Equal(12, display.Drawn.Count(d => d.Call == "Draw3dText"));
@@ -370,6 +373,11 @@ namespace BATS.Tests
             // animated, it plays every iteration once and stops at the last
             timeline.Set(4, true).ExpireSolution(true);
             int iterations = report.Count(l => l == "Iteration");
+            Assert.Equal(iterations, timeline.Out<double>(1).Count);
+            // played to the end, a new solve shows the last iteration again; so does an Id past it
+            timeline.ExpireSolution(true);
+            Assert.Equal(iterations, timeline.Out<double>(1).Count);
+            timeline.Set(4, false).Set(3, iterations + 5).ExpireSolution(true);
             Assert.Equal(iterations, timeline.Out<double>(1).Count);
         }
     }

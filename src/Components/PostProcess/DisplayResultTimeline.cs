@@ -77,6 +77,9 @@ namespace BATS.Components.PostProcess
             if (load || reader == null)
                 reader = new Misc.ReportReader(path);
 
+            // An id past the last iteration, or playback that has already reached it, shows the
+            // last iteration.
+            if (id >= reader.Iterations.Count) id = reader.Iterations.Count - 1;
 
             var m = model.Value;
             List<double> resImax = new List<double>(),
@@ -143,7 +146,8 @@ namespace BATS.Components.PostProcess
             DA.SetDataList(3, KErImax);
 
 
-            index++; watch.Stop();
+            if (animate) index++;
+            watch.Stop();
             // The sleep pads the frame to time_update milliseconds; if the solve took longer, the
             // next frame is scheduled at once.
             if (animate && index < reader.Iterations.Count)
