@@ -286,25 +286,27 @@ namespace BATS
 
         /// <summary>
         /// Arrays inside each record are shared, not copied, so writing into a clone's node or
-        /// result arrays also changes the source model. refNodes, elementGuids and Nrefnodes are
-        /// not carried over.
+        /// result arrays also changes the source model.
         /// </summary>
         public FEAModel DeepClone() => new FEAModel()
         {
             // Complex types
             nodes = nodes.Select(x => new NodeParser(x.node_id, x.coord, x.have_rotation)).ToArray(),
-            elements = elements.Select(x => new ElementParser(x.node_ids, x.element_id, x.initial_stress, x.material, x.cross_section, x.element_data, x.element_options, x.type)).ToArray(),
+            refNodes = refNodes.Select(x => new NodeParser(x.node_id, x.coord, x.have_rotation)).ToArray(),
+            elements = elements.Select(x => new ElementParser(x.node_ids, x.refnode_ids, x.element_id, x.initial_stress, x.material, x.cross_section, x.element_data, x.element_options, x.type)).ToArray(),
             supports = supports.Select(x => new SupportParser(x.node_id, x.conditions.Select(a => Convert.ToBoolean(a)).ToArray(), x.pre_displacement, x.support_plane, x.activate_plane)).ToArray(),
             loads = loads.Select(x => new LoadParser(x.node_id, x.force_load, x.moment_load)).ToArray(),
             reactions = reactions.Select(x => new ReactionParser(x.node_id, x.reactions)).ToArray(),
             elements_results = elements_results.Select(x => new ElementResultParser(x.element_id, x.stresses, x.strains)).ToArray(),
             node_results = node_results.Select(x => new NodeResultParser(x.node_id, x.current_coord, x.displacement, x.rotation)).ToArray(),
+            elementGuids = elementGuids.ToArray(),
 
             // Basic types
             max_displacement = max_displacement,
             gravity = gravity,
             Nelem = Nelem,
             Nnodes = Nnodes,
+            Nrefnodes = Nrefnodes,
             Nsup = Nsup,
             Nload = Nload,
             Name = Name,

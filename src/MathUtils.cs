@@ -146,10 +146,11 @@ namespace BATS
 
             var Q = addMatrix(IdentityMatrix(), matrixScalarMultiply(scalar, addMatrix(S, S2)));
 
-            // Only the 3×3 rotation block is set, and the other entries keep their Transform
-            // defaults.
+            // The 3×3 rotation block is set, and M33 = 1 makes it a proper affine transform; the
+            // other entries stay 0.
             return new Transform()
             {
+                M33 = 1,
                 M00 = Q[0, 0],
                 M01 = Q[0, 1],
                 M02 = Q[0, 2],

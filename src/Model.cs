@@ -343,8 +343,8 @@ namespace BATS
                 for (int k = 0; k < 3; k++)
                 {
                     // The accumulated sum is divided by the total membrane area gathered for that
-                    // node.
-                    node.NodalStress[k] /= nodalArea[node.Index];
+                    // node; a node no membrane touches keeps zero stress.
+                    if (nodalArea[node.Index] > 0) node.NodalStress[k] /= nodalArea[node.Index];
                 }
             });
 
@@ -621,8 +621,7 @@ namespace BATS
                     vals = WrinklingValues(membranes, wrinklingTolerance);
                     break;
                 default:
-                    vals = new List<double>();
-                    break;
+                    throw new BATSInvalidOperationException("ResultType not existent");
             }
 
             //Assure numbers.
@@ -974,8 +973,8 @@ namespace BATS
             // needs to be zero for mesh creation of the model
             int id = 0;
             
-            // Precomputation for materials and cross sections.
-            this.ComputeMaterials();
+            // Runs on the cleared element list, so no cross section is gathered: sections carry no
+            // name to key them by.
             this.ComputeCrossSections();
 
             #region Define Membranes
@@ -1179,6 +1178,9 @@ namespace BATS
                 }
             }
             ComputeNodesLinearPatches();
+
+            // Materials are gathered from the elements just built.
+            this.ComputeMaterials();
 
             #endregion
 

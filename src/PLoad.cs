@@ -37,8 +37,8 @@ namespace BATS
     }
 
     /// <summary>
-    /// The node is passed by reference, so the clone shares the same Node object.
+    /// The clone gets its own copy of the node.
     /// </summary>
-    public PLoad DeepClone() => new PLoad(node, load, moment);
+    public PLoad DeepClone() => new PLoad(node?.DeepClone(), load, moment);
   }
 }

@@ -43,8 +43,9 @@ namespace BATS.CrosSec
             List<double> know_y = new List<double>() { 1, 1.5, 2, 2.5, 3, 4, 5, 6, 10, Math.Pow(10, 100) };
             double newy = thickness;
 
-            // The table is read at 1/thickness and the result is multiplied by thickness.
-            return Utils.linear(1 / newy, know_y, know_x) * newy;
+            // A unit-wide strip: the coefficient is read at the ratio 1/thickness and multiplied
+            // by width times thickness cubed.
+            return Utils.linear(1 / newy, know_y, know_x) * Math.Pow(newy, 3);
         }
         /// <summary>
         /// Not in use

@@ -20,6 +20,7 @@ namespace BATS.Elements
 
         public BeamPatch(Polyline poly, Material material, CroSec profile, string name, Vector3d zOrientation, int beamNodes = 3, bool compute = true) : base(poly, material, profile, name)
         {
+            this.ID = name;
             this.BeamNodes = beamNodes;
             this.ZOrientation = zOrientation;
             if (compute) this.ComputeElementsFromPolyline();
@@ -48,7 +49,7 @@ namespace BATS.Elements
                 {
                     points.Add(Polyline[i + j]);
                 }
-                // ID is never assigned in this class, so beams get a null identifier.
+                // Each beam takes the patch name as its identifier.
                 var beam = new Beam(ID, points.ToArray(), this.Material, this.CrossSection, ZOrientation);
                 beam.PatchId = this.UniqueId;
                 beamList.Add(beam);

@@ -125,9 +125,8 @@ namespace BATS.Elements
         {
             Node[] new_nodes = Nodes.Select(x => x.DeepClone()).ToArray();
 
-            // The clone gets its initial stress from the first two components only, so its initial
-            // shear is zero.
-            var mem = new Membrane(Identifier, new_nodes, Material.DeepClone(), CrossSection.DeepClone(), initial_stress[0], initial_stress[1],
+            // The clone gets a copy of the whole initial stress, shear included.
+            var mem = new Membrane(Identifier, new_nodes, Material.DeepClone(), CrossSection.DeepClone(), initial_stress.ToArray(),
             new Vector3d(fiber_direction), mesh_id, pressure, wrinkle_active)
             {
                 RefNodes = RefNodes.Select(n => n.DeepClone()).ToArray()
@@ -143,6 +142,7 @@ namespace BATS.Elements
             mem.UniqueId = this.UniqueId;
             mem.PatchId = this.PatchId;
             mem.fiber_angle = this.fiber_angle;
+            mem.strip_id = this.strip_id;
 
             double[] stress = new double[3];
             double[] strain = new double[3];
@@ -176,8 +176,8 @@ namespace BATS.Elements
             #region strain
 
             a = 0.5 * (this.strain[0] + this.strain[1]);
-            // The shear term is strain[2] itself, not half of it.
-            b = Math.Sqrt(Math.Pow(0.5 * (this.strain[0] - this.strain[1]), 2) + Math.Pow(this.strain[2], 2));
+            // strain[2] is the engineering shear gamma, so the radius takes gamma / 2.
+            b = Math.Sqrt(Math.Pow(0.5 * (this.strain[0] - this.strain[1]), 2) + Math.Pow(0.5 * this.strain[2], 2));
             first_p = a + b;
             second_p = a - b;
 
@@ -243,6 +243,8 @@ namespace BATS.Elements
             {
                 // Own method
                 //Select the first principal stress axis with the max angle
+                // With no shear the axes are the element axes: x, or y when stress[1] is larger.
+                if (stress[2] == 0) return stress[0] >= stress[1] ? 0 : Math.PI / 2;
                 double cotan_2theta = 0.5 * (stress[0] - stress[1] + Math.Sqrt(4 * stress[2] * stress[2] + Math.Pow(stress[0] - stress[1], 2))) / stress[2];
                 double hyp = Math.Sqrt(cotan_2theta * cotan_2theta + 1);
                 double sine_2theta = cotan_2theta / hyp;
@@ -342,10 +344,10 @@ namespace BATS.Elements
         {
             get
             {
-                // Only the first three nodes are averaged, which is the centroid of a triangle.
-                double x = (this.Nodes[0].Point.X + this.Nodes[1].Point.X + this.Nodes[2].Point.X) / 3;
-                double y = (this.Nodes[0].Point.Y + this.Nodes[1].Point.Y + this.Nodes[2].Point.Y) / 3;
-                double z = (this.Nodes[0].Point.Z + this.Nodes[1].Point.Z + this.Nodes[2].Point.Z) / 3;
+                // The mean of all nodes: the centroid of a triangle, the centre of a quad.
+                double x = this.Nodes.Average(n => n.Point.X);
+                double y = this.Nodes.Average(n => n.Point.Y);
+                double z = this.Nodes.Average(n => n.Point.Z);
 
                 return new Point3d(x, y, z);
             }

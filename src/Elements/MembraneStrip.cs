@@ -127,7 +127,7 @@ namespace BATS.Elements
             {
                 normal = box.Plane.ZAxis;
             }
-            if (normalGuide.Z < 0) normalGuide = normalGuide * 1;
+            if (normalGuide.Z < 0) normalGuide = normalGuide * -1;
 
             // The second axis is perpendicular to the long axis and the averaged normal, so the
             // plane contains the long axis and lies across the mesh normal.

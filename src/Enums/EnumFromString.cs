@@ -21,7 +21,7 @@ namespace BATS.Enums
             };
         }
         /// <summary>
-        /// "Wrinkling" is produced by UIString but has no case here, so it throws on the way back.
+        /// Every label UIString gives, "Wrinkling" included, converts back.
         /// </summary>
         public static MembraneResultType MembraneResultFromString(this string type)
         {
@@ -32,6 +32,7 @@ namespace BATS.Enums
                 "σ₁" => MembraneResultType.FirstPrincipalStress,
                 "σ₂" => MembraneResultType.SecondPrincipalStress,
                 "σ₁/σ₂" => MembraneResultType.PrincipalStressRatio,
+                "Wrinkling" => MembraneResultType.Wrinkling,
                 _ => throw new InvalidOperationException()
             };
         }

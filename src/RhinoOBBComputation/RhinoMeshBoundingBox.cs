@@ -292,10 +292,13 @@ namespace RhinoOBBComputation
                 // Matrix-vector multiply
                 MatrixVectorMultiply(covariance, ref tempV, out tempV);
 
-                // Unitize fails on a zero-length product, for example when all points coincide,
-                // and the iteration stops early.
+                // Unitize fails on a zero-length product, for example when all points coincide;
+                // the iteration then stops and keeps the last unit vector.
                 if (!tempV.Unitize())
+                {
+                    tempV = lastV;
                     break;
+                }
 
                 // Convergence check (we can look at how much the dominant eigenvector changes)
                 double cosTheta = Math.Abs(Math.Abs(tempV * lastV) - 1.0);
@@ -329,8 +332,12 @@ namespace RhinoOBBComputation
                 double dot = tempV * axes[0];
                 tempV -= axes[0] * dot;
 
+                // A zero product, for example from collinear points, keeps the last unit vector.
                 if (!tempV.Unitize())
+                {
+                    tempV = lastV;
                     break;
+                }
 
                 dot = Math.Abs(tempV * lastV);
                 converged = (Math.Abs(dot - 1.0) < tolerance);

@@ -62,7 +62,10 @@ namespace BATS.Tests
             var given = doc.Place<CS_Plane>().Set(0, 0.002);
             var unwired = doc.Place<CS_Plane>();
             doc.Solve();
-            Assert.Equal(0.002, ((CroSec_Plane)given.One<GH_CroSec>(0).Value).thickness);
+            var plane = (CroSec_Plane)given.One<GH_CroSec>(0).Value;
+            Assert.Equal(0.002, plane.thickness);
+            // a unit-wide strip 2 mm thick: It = k b t^3, k between 0.312 (b/t = 10) and 1/3
+            Assert.InRange(plane.It / Math.Pow(0.002, 3), 0.312, 1.0 / 3);
             Assert.Equal(0.01, ((CroSec_Plane)unwired.One<GH_CroSec>(0).Value).thickness);
         }
 
@@ -237,6 +240,8 @@ namespace BATS.Tests
             doc.Solve();
             Model model = assemble.One<GH_Model>(0).Value;
             Assert.Equal("Canopy", model.Name);
+            // the membrane's material and the one the cable and the mast share
+            Assert.Equal(new[] { "mat1000000", "mat1000000000" }, model.materials.Keys.Order());
             // 9 mesh vertices, on which the cable lies; the mast adds its foot
             Assert.Equal(10, model.nodes.Count);
             Assert.Equal(4 + 2 + 1, model.elements.Count);

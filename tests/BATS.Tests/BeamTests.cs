@@ -161,6 +161,9 @@ namespace BATS.Tests
             Assert.Equal(new[] { 1.5, 2 }, Caps(DisplayUtils.ColoredMeshFromQuadInterp(beam, new[] { 0, 0.5, 1 }, new Interval(0, 1), section)), new ToleranceComparer(1e-3));
         }
 
+        [Fact]
+        public void NoRotationGivesTheIdentityTransform() => Assert.Equal(Transform.Identity, MathUtils.RotationTransform(new double[3]));
+
         [RhinoFact]
         public void BeamCenterlineGivesTheLinesAndTheForcesAtTheGaussPoints()
         {

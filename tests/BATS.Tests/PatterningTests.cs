@@ -117,6 +117,13 @@ namespace BATS.Tests
             foreach (var strip in strips)
             {
                 Assert.True(strip.MeshPlane.IsValid);
+                // a strip whose faces point down is laid in the same frame as one whose faces point up
+                Assert.Equal(strip.BoxPlaneAligned(strip.MeshBox, Vector3d.ZAxis), strip.BoxPlaneAligned(strip.MeshBox, -Vector3d.ZAxis));
+                // the flattening model's copy keeps its reference nodes and element ids
+                FEAModel fea = strip.FlatteningModel.fea_model, copy = fea.DeepClone();
+                Assert.Equal((fea.Nrefnodes, fea.refNodes.Length), (copy.Nrefnodes, copy.refNodes.Length));
+                Assert.Equal(fea.elementGuids, copy.elementGuids);
+                Assert.Equal(fea.elements.Select(e => e.refnode_ids), copy.elements.Select(e => e.refnode_ids));
                 Assert.All(strip.MeshFlattened.Vertices, v => Assert.True(Math.Abs(strip.MeshPlane.DistanceTo(v)) < 1e-5));
                 Assert.Equal(strip.MeshInPlace.Vertices.Count, strip.MeshFlattened.Vertices.Count);
             }

@@ -57,6 +57,8 @@ namespace BATS.Tests
                 Assert.InRange(solve.One<double>(2), 0, 1e-6);
                 Assert.True(solve.One<double>(3) > 0, "elapsed time in ms");
                 Assert.Equal(1000 / (2 * Math.Sin(Math.PI / 4)), -Solved(solve).elements.Values.OfType<Truss>().First().normal_force, 1);
+                // no membrane touches these nodes: they carry no stress
+                Assert.All(Solved(solve).nodes, n => Assert.Equal(new double[3], n.NodalStress));
             }
         }
 
@@ -134,6 +136,30 @@ namespace BATS.Tests
                 Assert.InRange(m.strain[0], 0.99e-3, 1.01e-3);
                 Assert.InRange(m.strain[1], -0.31e-3, -0.29e-3);
             }
+        }
+
+        [RhinoFact]
+        public void PrincipalStrainsAndDirectionsHoldWithAndWithoutShear()
+        {
+            var nodes = new[] { new Node(new Point3d(0, 0, 0), 0), new Node(new Point3d(2, 0, 0), 1), new Node(new Point3d(2, 1, 0), 2) };
+            var m = new Membrane("m", nodes, new Materials.IsoMaterial(), new CrosSec.CroSec_Plane(0.001), 0, 0, Vector3d.XAxis, 0) { stress = new[] { 2.0, 1.0, 0 }, strain = new[] { 0, 0, 0.02 } };
+            m.UpdateElement();
+            // an engineering shear strain of 0.02 is a tensor shear of 0.01
+            Assert.Equal(new[] { 0.01, -0.01 }, m.principal_strain, new ToleranceComparer(1e-12));
+            // without shear stress the first principal direction is the element's x axis, or y when sy is larger
+            Assert.Equal(new Vector3d(2, 0, 0), m.first_principal_direction, new VectorComparer());
+            m.stress = new[] { 1.0, 2.0, 0 };
+            m.UpdateElement();
+            Assert.Equal(new Vector3d(0, 2, 0), m.first_principal_direction, new VectorComparer());
+            Assert.Equal(Utils.principalAngle(new[] { 2.0, 1.0, 1e-9 }), Utils.principalAngle(new[] { 2.0, 1.0, 0 }), 6);
+            Assert.Equal(Utils.principalAngle(new[] { 1.0, 2.0, -1e-9 }), Utils.principalAngle(new[] { 1.0, 2.0, 0 }), 6);
+        }
+
+        [Fact]
+        public void EveryMembraneResultLabelConvertsBack()
+        {
+            foreach (var result in Enum.GetValues<MembraneResultType>())
+                Assert.Equal(result, result.UIString().MembraneResultFromString());
         }
 
         [RhinoFact]
@@ -348,6 +374,14 @@ namespace BATS.Tests
             var taut = wrinkling.Out<System.Drawing.Color>(1)[wrinkling.Out<string>(2).IndexOf("Taut")];
             Assert.All(wrinkling.One<Mesh>(0).VertexColors, c => Assert.Equal(taut.ToArgb(), c.ToArgb()));
             var first = views.First(v => v.result == MembraneResultType.FirstPrincipalStress && v.mode == DisplayMode.ElementStress).view;
+            // displacement has no element-wise display: the view says so
+            var displacement = doc.Place<MembraneView>();
+            var pick = doc.Objects.OfType<GH_ValueList>().Where(l => displacement.Params.Input[1].Sources.Contains(l) || displacement.Params.Input[2].Sources.Contains(l)).ToList();
+            pick[0].SelectItem(Array.IndexOf(results, MembraneResultType.Displacement));
+            pick[1].SelectItem((int)DisplayMode.ElementStress);
+            solve.Wire(0, displacement, 0);
+            displacement.ExpireSolution(true);
+            Assert.Contains("ResultType not existent", Assert.Single(displacement.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
             double max = m.elements.Values.OfType<Membrane>().Max(e => e.principal_stress[0]);
             Assert.Equal(max, double.Parse(first.Out<string>(2).Last()), 6);
             var display = new DisplayPipeline();
