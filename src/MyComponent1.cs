@@ -62,7 +62,7 @@ namespace BATS
       foreach (var f in inMesh.Faces)
       {
         // A quad keeps its fourth vertex, so its edges are AB, BC, CD and DA.
-        faces.Add(f.IsQuad ? new List<int> { f.A, f.B, f.C, f.D } : new List<int> { f.A, f.B, f.C });
+        faces.Add(Utils.VerticesfromFace(f).ToList());
         var AB_BC_CA = new List<List<int>>();
         for (int k = 0; k < faces[x].Count; k++)
           AB_BC_CA.Add(new List<int> { faces[x][k], faces[x][(k + 1) % faces[x].Count] });

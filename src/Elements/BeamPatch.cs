@@ -20,7 +20,6 @@ namespace BATS.Elements
 
         public BeamPatch(Polyline poly, Material material, CroSec profile, string name, Vector3d zOrientation, int beamNodes = 3, bool compute = true) : base(poly, material, profile, name)
         {
-            this.ID = name;
             this.BeamNodes = beamNodes;
             this.ZOrientation = zOrientation;
             if (compute) this.ComputeElementsFromPolyline();
@@ -50,7 +49,7 @@ namespace BATS.Elements
                     points.Add(Polyline[i + j]);
                 }
                 // Each beam takes the patch name as its identifier.
-                var beam = new Beam(ID, points.ToArray(), this.Material, this.CrossSection, ZOrientation);
+                var beam = new Beam(Identifier, points.ToArray(), this.Material, this.CrossSection, ZOrientation);
                 beam.PatchId = this.UniqueId;
                 beamList.Add(beam);
             }
