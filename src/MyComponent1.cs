@@ -113,7 +113,6 @@ namespace BATS
       ProcessingQueue.Add(0);
       var tempQueue = new List<int>();
 
-      int s = 0;
       var AB = new Vector3d(inMesh.Vertices[faces[0][1]] - inMesh.Vertices[faces[0][0]]);
       AB.Rotate(angs[0], inMesh.FaceNormals[0]);
       AB.Unitize();
@@ -224,7 +223,6 @@ namespace BATS
         }
         ProcessingQueue.Clear();
         ProcessingQueue = tempQueue;
-        s++;
       }
       DA.SetDataList(0, new List<Vector3d>(Deds));
       DA.SetDataList(1, new List<double>(angs));
