@@ -2,7 +2,6 @@
 // solve, results back into the result records.
 #include "fea.h"
 #include <algorithm>
-#include <chrono>
 
 namespace fea {
 namespace {
@@ -176,7 +175,6 @@ Model build(const Input& in, std::vector<int>& support_node) {
 // Runs the analysis and writes the results; reactions and max_displacement are optional.
 void run(const char* name, const Input& in, OptionsParser* o, bool flat, ElementResultParser* er,
          ReactionParser* reac, NodeResultParser* nr, double* max_disp) {
-    auto t0 = std::chrono::steady_clock::now();
     std::vector<int> support_node;
     Model m = build(in, support_node);
     if (flat)  // the strip stays in its plane
@@ -237,7 +235,6 @@ void run(const char* name, const Input& in, OptionsParser* o, bool flat, Element
             }
         }
     }
-    o->beta = std::chrono::duration<double, std::milli>(std::chrono::steady_clock::now() - t0).count();
 }
 
 int count(const int* Nelements) { return Nelements ? Nelements[0] + Nelements[1] + Nelements[2] : 0; }

@@ -67,7 +67,7 @@ struct OptionsParser {
     int mass_tuning;   // 3 stiffness-based, 4 uniform
     int mass_update;   // 0 never, 1 at kinetic-energy resets, 3 every step
     double artificial_gyration_radius;
-    double beta;       // the solve time in ms goes back here
+    double beta;
     double gamma;
     double damping_factor;
     unsigned char report;

@@ -63,13 +63,14 @@ namespace BATS
       if(model.config)
         model.ResetAnalysis();
 
+      var watch = System.Diagnostics.Stopwatch.StartNew();
       model = model.SolveAnalysis(ref opt, false);
+      watch.Stop();
 
       DA.SetData(0, new GH_Model(model));
       DA.SetData(1, opt.total_iterations);
       DA.SetData(2, opt.final_error);
-      // BATS++ hands the solve time in ms back in opt.beta.
-      DA.SetData(3, opt.beta);
+      DA.SetData(3, watch.Elapsed.TotalMilliseconds);
     }
     protected override Bitmap Icon { get { return Resources.Solver; } }
     public override Guid ComponentGuid { get { return new Guid("38774e77-ede0-4d29-998f-f0bcecee70e1"); } }

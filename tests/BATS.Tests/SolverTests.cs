@@ -56,6 +56,7 @@ namespace BATS.Tests
                 Assert.True(solve.One<int>(1) > 0);
                 Assert.InRange(solve.One<double>(2), 0, 1e-6);
                 Assert.True(solve.One<double>(3) > 0, "elapsed time in ms");
+                Assert.NotEqual(new OptionsParser(0, 1, 1).beta, solve.One<double>(3)); // the time, not the Newmark beta
                 Assert.Equal(1000 / (2 * Math.Sin(Math.PI / 4)), -Solved(solve).elements.Values.OfType<Truss>().First().normal_force, 1);
                 // no membrane touches these nodes: they carry no stress
                 Assert.All(Solved(solve).nodes, n => Assert.Equal(new double[3], n.NodalStress));
