@@ -1009,7 +1009,8 @@ namespace BATS
 
                         #region Simplified Method
 
-                        if (stressMapping)
+                        // A patch with no strips keeps its own mesh.
+                        if (stressMapping && membranePatch.strips.Count > 0)
                         {
                             int stripIndex = 0;
                             foreach (MembraneStrip strip in membranePatch.strips)
@@ -1153,8 +1154,10 @@ namespace BATS
                             mapper.AssignElementStress(ref element);
                             Membrane fullMembrane = (Membrane)element.DeepClone();
                             // strip_id is the position of the strip in the patch's strips list, so
-                            // the copy goes back to the strip the face came from.
-                            this.membranePatches[element.PatchId].strips[element.strip_id].membranes.Add(elementpair.Key, fullMembrane);
+                            // the copy goes back to the strip the face came from; it is -1 in a
+                            // patch with no strips.
+                            if (element.strip_id >= 0)
+                                this.membranePatches[element.PatchId].strips[element.strip_id].membranes.Add(elementpair.Key, fullMembrane);
                         }
                         this.elements[elementpair.Key] = element;
                     }

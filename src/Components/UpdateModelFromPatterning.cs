@@ -55,10 +55,10 @@ namespace BATS.Components
             Model m = (model.Duplicate() as GH_Model).Value;
 
             // The nth branch is paired with the nth ID, so IDs must come in the same order as the
-            // mesh branches, one of each for every membrane patch.
-            if (meshes.Branches.Count != m.membranePatches.Count || membraneKEYS.Count != meshes.Branches.Count)
+            // mesh branches, one of each for every patch updated; other patches stay as they are.
+            if (membraneKEYS.Count != meshes.Branches.Count)
             {
-                throw new Exception("provided branches does not match the number of membrane patches");
+                throw new Exception("provided branches does not match the number of membrane patch ids");
             }
 
             // Planes are used only when the plane tree holds as many items in total as the mesh

@@ -44,14 +44,19 @@ namespace BATS.Tests
             public GH_Document Doc = Canvas.NewDocument();
             public GH_Component Analysis, Extract, Update, Flatten, Assembly;
 
-            public Chain(double c, double s, bool solve = true)
+            public Chain(double c, double s, bool solve = true, bool second = false)
             {
                 var mesh = Canvas.Grid(4, 1, triangles: true);
                 var wide = new Mesh();
                 foreach (var v in mesh.Vertices) wide.Vertices.Add(2 * v.X - 1, v.Y - 0.5, c * (2 * v.X - 1) * (v.Y - 0.5));
                 wide.Faces.AddFaces(mesh.Faces);
                 var membrane = Membrane(Doc, wide, s1: s, s2: s, E: 1e6);
-                var model = Assemble(Doc, new[] { membrane }, supports: new[] { EdgeSupports(Doc, wide) });
+                // the second patch: a held square beside the first
+                var square = Canvas.Grid(1, 0.5, triangles: true);
+                square.Translate(new Vector3d(2, 0, 0));
+                var model = second
+                    ? Assemble(Doc, new[] { membrane, Membrane(Doc, square, s1: s, s2: s, E: 1e6) }, supports: new[] { EdgeSupports(Doc, wide), Doc.Place<Support>().Set(0, square.Vertices.Select(v => (object)new Point3d(v)).ToArray()) })
+                    : Assemble(Doc, new[] { membrane }, supports: new[] { EdgeSupports(Doc, wide) });
                 Analysis = Solve(Doc, model, DR(Doc, error: 1e-7));
                 Extract = Doc.Place<ExtractMeshes>();
                 Analysis.Wire(0, Extract, 0);
@@ -65,7 +70,7 @@ namespace BATS.Tests
                 Doc.Solve();
                 var strips = (GH_Param<GH_Mesh>)Update.Params.Input[1];
                 foreach (var band in new[] { -0.5, -0.25, 0, 0.25 })
-                    strips.PersistentData.Append(new GH_Mesh(Cut(Extract.One<Mesh>(0), band, band + 0.25)), new GH_Path(0));
+                    strips.PersistentData.Append(new GH_Mesh(Cut(Extract.Out<Mesh>(0)[0], band, band + 0.25)), new GH_Path(0));
                 if (solve) Update.ExpireSolution(true);
             }
 
@@ -85,6 +90,13 @@ namespace BATS.Tests
             double mean = analysed.elements.Values.OfType<Membrane>().Average(m => m.principal_stress[0]);
             Assert.All(strips.SelectMany(s => s.membranes.Keys), id => Assert.Equal(1, ((Membrane)patterned.elements[id]).principal_stress[0] / mean, 1));
             Assert.All(patterned.supports, s => Assert.InRange(s.Index, 0, 24));
+
+            // strips for the first of two patches: the second keeps its membranes
+            var two = new Chain(0.2, 1e4, solve: false, second: true);
+            two.Update.Params.Input[2].Sources.Clear();
+            two.Update.Set(2, two.Extract.Out<string>(1)[0]).ExpireSolution(true);
+            Assert.Equal(new[] { 4, 0 }, two.Patterned.membranePatches.Values.Select(p => p.strips.Count));
+            Assert.Equal(new[] { 32, 2 }, two.Patterned.membranePatches.Values.Select(p => p.elementsIds.Count));
         }
 
         [RhinoFact]
@@ -93,7 +105,7 @@ namespace BATS.Tests
             var branches = new Chain(0.2, 1e4, solve: false);
             ((GH_Param<GH_Mesh>)branches.Update.Params.Input[1]).PersistentData.Append(new GH_Mesh(new Mesh()), new GH_Path(1));
             branches.Update.ExpireSolution(true);
-            Assert.Contains("does not match the number of membrane patches", branches.Update.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+            Assert.Contains("does not match the number of membrane patch ids", branches.Update.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
 
             var ids = new Chain(0.2, 1e4, solve: false);
             ids.Update.Params.Input[2].Sources.Clear();
@@ -106,7 +118,7 @@ namespace BATS.Tests
             string id = twice.Extract.Out<string>(1).Single();
             twice.Update.Params.Input[2].Sources.Clear();
             twice.Update.Set(2, id, id).ExpireSolution(true);
-            Assert.Contains("does not match the number of membrane patches", twice.Update.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+            Assert.Contains("does not match the number of membrane patch ids", twice.Update.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
         }
 
         [RhinoFact]
