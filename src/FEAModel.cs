@@ -422,7 +422,9 @@ namespace BATS
                     // quads pass through as they are.
                     if (nodeIds.Length == 3)
                         nodeIds = new int[] { nodeIds[0], nodeIds[1], nodeIds[2], -1 };
-                    nodeRefIds = membrane.RefNodes.Select(x => x.Index).ToArray();
+                    // A membrane of a patch with no strips has no reference nodes: -1 keeps its own
+                    // geometry as the reference.
+                    nodeRefIds = membrane.RefNodes.Length > 0 ? membrane.RefNodes.Select(x => x.Index).ToArray() : new[] { -1, -1, -1 };
 
                     Nelem[1]++;
                     type = 1;

@@ -97,6 +97,7 @@ namespace BATS.Tests
             two.Update.Set(2, two.Extract.Out<string>(1)[0]).ExpireSolution(true);
             Assert.Equal(new[] { 4, 0 }, two.Patterned.membranePatches.Values.Select(p => p.strips.Count));
             Assert.Equal(new[] { 32, 2 }, two.Patterned.membranePatches.Values.Select(p => p.elementsIds.Count));
+            Assert.Equal(34, two.Assembly.One<GH_Model>(0).Value.elements.Count);
         }
 
         [RhinoFact]
