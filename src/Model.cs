@@ -1152,12 +1152,14 @@ namespace BATS
                         if (stressMapping)
                         {
                             mapper.AssignElementStress(ref element);
-                            Membrane fullMembrane = (Membrane)element.DeepClone();
                             // strip_id is the position of the strip in the patch's strips list, so
                             // the copy goes back to the strip the face came from; it is -1 in a
-                            // patch with no strips.
+                            // patch with no strips, which takes no copy.
                             if (element.strip_id >= 0)
+                            {
+                                Membrane fullMembrane = (Membrane)element.DeepClone();
                                 this.membranePatches[element.PatchId].strips[element.strip_id].membranes.Add(elementpair.Key, fullMembrane);
+                            }
                         }
                         this.elements[elementpair.Key] = element;
                     }

@@ -51,12 +51,16 @@ namespace BATS.Tests
                 foreach (var v in mesh.Vertices) wide.Vertices.Add(2 * v.X - 1, v.Y - 0.5, c * (2 * v.X - 1) * (v.Y - 0.5));
                 wide.Faces.AddFaces(mesh.Faces);
                 var membrane = Membrane(Doc, wide, s1: s, s2: s, E: 1e6);
-                // the second patch: a held square beside the first
-                var square = Canvas.Grid(1, 0.5, triangles: true);
-                square.Translate(new Vector3d(2, 0, 0));
-                var model = second
-                    ? Assemble(Doc, new[] { membrane, Membrane(Doc, square, s1: s, s2: s, E: 1e6) }, supports: new[] { EdgeSupports(Doc, wide), Doc.Place<Support>().Set(0, square.Vertices.Select(v => (object)new Point3d(v)).ToArray()) })
-                    : Assemble(Doc, new[] { membrane }, supports: new[] { EdgeSupports(Doc, wide) });
+                var membranes = new List<GH_Component> { membrane };
+                var supports = new List<GH_Component> { EdgeSupports(Doc, wide) };
+                if (second)  // a held square beside the first
+                {
+                    var square = Canvas.Grid(1, 0.5, triangles: true);
+                    square.Translate(new Vector3d(2, 0, 0));
+                    membranes.Add(Membrane(Doc, square, s1: s, s2: s, E: 1e6));
+                    supports.Add(Doc.Place<Support>().Set(0, square.Vertices.Select(v => (object)new Point3d(v)).ToArray()));
+                }
+                var model = Assemble(Doc, membranes, supports: supports);
                 Analysis = Solve(Doc, model, DR(Doc, error: 1e-7));
                 Extract = Doc.Place<ExtractMeshes>();
                 Analysis.Wire(0, Extract, 0);
