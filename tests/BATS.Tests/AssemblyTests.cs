@@ -349,14 +349,14 @@ namespace BATS.Tests
             var f = mesh.Faces[3];
             mesh.Faces.SetFace(3, f.A, f.C, f.B);
             var doc = Canvas.NewDocument();
-            var fiber = doc.Place<MyComponent1>().Set(0, mesh).Set(1, Math.PI / 6);
+            var fiber = doc.Place<FiberOrientation>().Set(0, mesh).Set(1, Math.PI / 6);
             doc.Solve();
             var directions = fiber.Out<Vector3d>(0);
             Assert.Equal(8, directions.Count);
             var start = new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0);
             Assert.All(directions, d => Assert.True((d - start).Length < 1e-9, d.ToString()));
             // quads: each shares its four edges, and the direction reaches every one
-            var quads = doc.Place<MyComponent1>().Set(0, Canvas.Grid(3, 1)).Set(1, Math.PI / 6);
+            var quads = doc.Place<FiberOrientation>().Set(0, Canvas.Grid(3, 1)).Set(1, Math.PI / 6);
             doc.Solve();
             Assert.Equal(9, quads.Out<Vector3d>(0).Count);
             Assert.All(quads.Out<Vector3d>(0), d => Assert.True((d - start).Length < 1e-9, d.ToString()));

@@ -11,10 +11,10 @@ using Rhino.Geometry;
 
 namespace BATS
 {
-  class MyComponent1 : GH_Component
+  class FiberOrientation : GH_Component
   {
 
-    public MyComponent1()
+    public FiberOrientation()
       : base("FiberOrientation", "FiberOrient", "Defines the fiber orientation of a MembraneMesh based on a start direction", "BATS", "1.Assembly")
     { }
 
