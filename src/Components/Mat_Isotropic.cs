@@ -43,20 +43,20 @@ namespace BATS.Components
             double E = 0;
             double G = 0;
             double v = 0;
-            // Never read from an input, so IsoMaterial always receives 0 here.
-            double shear_iso = 0;
+            // Never read from an input, so IsoMaterial always receives a yielding stress of 0.
+            double fk = 0;
             double d = 0;
 
             if (!DA.GetData(0, ref name)) return;
             DA.GetData(1, ref type);
-            if (!DA.GetData(2, ref G)) return;
-            if (!DA.GetData(3, ref E)) return;
+            if (!DA.GetData(2, ref E)) return;
+            if (!DA.GetData(3, ref G)) return;
             if (!DA.GetData(4, ref v)) return;
             if (!DA.GetData(5, ref d)) return;
 
-            // The constructor order is shear_iso, G, name, type, density, Poisson ratio, E, which
-            // is not the input order.
-            Material mat = new IsoMaterial(shear_iso, G, name, type, d, v, E);
+            // The constructor order is fk, E, name, type, density, Poisson ratio, G, which is not
+            // the input order.
+            Material mat = new IsoMaterial(fk, E, name, type, d, v, G);
 
             DA.SetData(0, new GH_Mat(mat));
         }
