@@ -23,49 +23,49 @@ namespace BATS.Misc
 
         /// <summary>
         /// File layout: a name line, then blocks each opened by a line reading exactly Iteration;
-        /// each block holds the iteration number, a centroid line x,y,z and then one x,y,z,vx,vy,vz
-        /// line per point.
+        /// each block holds the iteration number, a line residual,KEt,KEr and then one
+        /// x,y,z,rx,ry,rz line per point.
         /// </summary>
         public ReportReader(string path)
         {
 
-            List<string> directoryFile = File.ReadAllLines(path).ToList();
+            List<string> lines = File.ReadAllLines(path).ToList();
 
             // An empty file throws here since there is no first line.
-            Name = directoryFile[0];   // first line is the name of the report, remove it 
-            directoryFile.RemoveAt(0);
+            Name = lines[0];   // first line is the name of the report, remove it 
+            lines.RemoveAt(0);
 
             // split the list into new list, using "iterations" as a breakpoint
-            List<List<string>> Iterations = new List<List<string>>();
-            foreach (string str in directoryFile)
+            List<List<string>> iterationBlocks = new List<List<string>>();
+            foreach (string str in lines)
             {
                 if (str == "Iteration")
                 {
-                    Iterations.Add(new List<string>());
+                    iterationBlocks.Add(new List<string>());
                     continue;
                 }
                 // Any line before the first Iteration marker throws, because Last fails on an
                 // empty list.
-                Iterations.Last().Add(str);
+                iterationBlocks.Last().Add(str);
             }
 
 
-            foreach (List<string> it in Iterations)
+            foreach (List<string> it in iterationBlocks)
             {
-                //read the first line, witch contains the iteration number and the centroid of the environment
+                //read the first lines, which contain the iteration number, the residual and the kinetic energies
                 int nIt = int.Parse(it[0]);
 
-                string[] centroidRaw = it[1].Split(',');
+                string[] convergenceRaw = it[1].Split(',');
                 // Parses with the current culture, so decimal separators in the file must match
                 // the machine's settings.
-                double cx = double.Parse(centroidRaw[0]);
-                double cy = double.Parse(centroidRaw[1]);
-                double cz = double.Parse(centroidRaw[2]);
+                double residual = double.Parse(convergenceRaw[0]);
+                double kineticTranslation = double.Parse(convergenceRaw[1]);
+                double kineticRotation = double.Parse(convergenceRaw[2]);
 
-                // now read through the remaining lines, points positions and velocities
+                // now read through the remaining lines, points positions and rotations
 
                 List<Point3d> Pos = new List<Point3d>();
-                List<Vector3d> Vel = new List<Vector3d>();
+                List<Vector3d> Rot = new List<Vector3d>();
 
                 // Lines from index 2 onward are points; each must have at least six
                 // comma-separated fields or the parse throws.
@@ -84,11 +84,11 @@ namespace BATS.Misc
                         double.Parse(pointVerticesRaw[5]));
 
                     Pos.Add(pt);
-                    Vel.Add(vt);
+                    Rot.Add(vt);
                 }
 
                 //add into the this.iterations
-                this.Iterations.Add(new ReportIteration(cx, cy, cz, nIt, Pos, Vel));
+                this.Iterations.Add(new ReportIteration(residual, kineticTranslation, kineticRotation, nIt, Pos, Rot));
 
 
 
