@@ -39,13 +39,12 @@ namespace BATS.CrosSec
         #endregion constructor
         public double GetIt()
         {
-            List<double> know_x = new List<double>() { 0.141, 0.196, 0.229, 0.249, 0.263, 0.281, 0.291, 0.299, 0.312, 0.333 };
-            List<double> know_y = new List<double>() { 1, 1.5, 2, 2.5, 3, 4, 5, 6, 10, Math.Pow(10, 100) };
-            double newy = thickness;
+            List<double> torsionCoefficients = new List<double>() { 0.141, 0.196, 0.229, 0.249, 0.263, 0.281, 0.291, 0.299, 0.312, 0.333 };
+            List<double> sideRatios = new List<double>() { 1, 1.5, 2, 2.5, 3, 4, 5, 6, 10, Math.Pow(10, 100) };
 
             // A unit-wide strip: the coefficient is read at the ratio 1/thickness and multiplied
             // by width times thickness cubed.
-            return Utils.linear(1 / newy, know_y, know_x) * Math.Pow(newy, 3);
+            return Utils.linear(1 / thickness, sideRatios, torsionCoefficients) * Math.Pow(thickness, 3);
         }
         /// <summary>
         /// Not in use

@@ -46,16 +46,16 @@ namespace BATS.CrosSec
         public double GetIt()
         {
             // this equation reads the lynear equation for the Torsional constant of continous cross-sections.
-            List<double> know_x = new List<double> { 0.141, 0.196, 0.229, 0.249, 0.263, 0.281, 0.291, 0.299, 0.312, 0.333 };
+            List<double> torsionCoefficients = new List<double> { 0.141, 0.196, 0.229, 0.249, 0.263, 0.281, 0.291, 0.299, 0.312, 0.333 };
             // Side ratios from 1 up to a very large value, used as an upper bound, paired with
             // torsion coefficients from 0.141 to 1/3.
-            List<double> know_y = new List<double> { 1, 1.5, 2, 2.5, 3, 4, 5, 6, 10, Math.Pow(10, 100) };
+            List<double> sideRatios = new List<double> { 1, 1.5, 2, 2.5, 3, 4, 5, 6, 10, Math.Pow(10, 100) };
             double shortside = Math.Min(width, height);
             double longside = Math.Max(width, height);
 
             // It = k · b · t³, where b is the long side and t the short one. For 2 × 1, the ratio
             // 2 gives k = 0.229, so It = 0.229 · 2 · 1 = 0.458.
-            return Utils.linear(longside / shortside, know_y, know_x) * longside * Math.Pow(shortside, 3);
+            return Utils.linear(longside / shortside, sideRatios, torsionCoefficients) * longside * Math.Pow(shortside, 3);
         }
 
         public override Curve GetShape()
