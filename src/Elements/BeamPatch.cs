@@ -16,8 +16,6 @@ namespace BATS.Elements
         private int BeamNodes { get; set; }
         private Beam[] Beams { get { return elements.Select(e => (Beam)e).ToArray(); } set { elements = value; } }
 
-        private string ID;
-
         public BeamPatch(Polyline poly, Material material, CroSec profile, string name, Vector3d zOrientation, int beamNodes = 3, bool compute = true) : base(poly, material, profile, name)
         {
             this.BeamNodes = beamNodes;
@@ -37,11 +35,11 @@ namespace BATS.Elements
                 throw new Exception("Incorrect number of points in the polyline. Points in beam polylines must follow the rule n = 2b + 1, where b is the number of beam elements and n the number of points in the polyline");
             }
             var beamList = new List<Beam>();
-            var numberofBeams = BeamNodes - 1;
+            var segmentsPerBeam = BeamNodes - 1;
 
             // The step equals BeamNodes - 1, so each beam starts on the previous beam's last
             // point.
-            for (int i = 0; i < (Polyline.Count - 1); i += numberofBeams)
+            for (int i = 0; i < (Polyline.Count - 1); i += segmentsPerBeam)
             {
                 var points = new List<Point3d>();
                 for (int j = 0; j < BeamNodes; j++)
