@@ -446,9 +446,7 @@ namespace BATS
                     throw new InvalidOperationException();
             }
 
-            allMesh = mesh;
-
-            return allMesh;
+            return mesh;
         }
 
         /// <summary>
@@ -753,10 +751,10 @@ namespace BATS
                 minVal = vals.Min();
 
             //Legend values
-            legend = GetLegend((double)minVal, (double)maxVal, TrialHandler.IsTrialActive ? 3 : 10);
+            legend = GetLegend(minVal, maxVal, TrialHandler.IsTrialActive ? 3 : 10);
 
             //Value simplification:
-            vals = vals.Select(x => (x - (double)minVal) / ((double)maxVal - (double)minVal)).ToList();
+            vals = vals.Select(x => (x - minVal) / (maxVal - minVal)).ToList();
 
             Color[] colors = new Color[nodes.Count];
 
@@ -1143,11 +1141,11 @@ namespace BATS
                         var pointsMembrane = elementNodes.Select(x => x.Point).ToList();
                         // The local plane is defined by the first three nodes. The fibre angle is
                         // measured in it from the edge from node 0 to node 1.
-                        Plane worldXY = new Plane(pointsMembrane[0], pointsMembrane[1], pointsMembrane[2]);
+                        Plane elementPlane = new Plane(pointsMembrane[0], pointsMembrane[1], pointsMembrane[2]);
 
                         Vector3d dir = pointsMembrane[1] - pointsMembrane[0];
 
-                        element.fiber_angle = Vector3d.VectorAngle(dir, element.fiber_direction, worldXY);
+                        element.fiber_angle = Vector3d.VectorAngle(dir, element.fiber_direction, elementPlane);
 
                         if (stressMapping)
                         {
@@ -1260,7 +1258,7 @@ namespace BATS
                         ids.Add(pointIndex);
                     }
                     // Nodes used by beams are marked as carrying rotations.
-                    if ((element as Beam) != null) nodes[ids.Last()].haveRot = 1;
+                    if (element is Beam) nodes[ids.Last()].haveRot = 1;
                 }
                 //Assign ID to nodes
 
@@ -1301,8 +1299,8 @@ namespace BATS
             // it is assigned to.
             bool[] constraintRestriction = {true, true, true, true, true, true };
 
-            foreach (Element nonFrameElement in elements.Values.OfType<T>()) {
-            foreach (Node node in nonFrameElement.Nodes)
+            foreach (Element element in elements.Values.OfType<T>()) {
+            foreach (Node node in element.Nodes)
             {
                 if (nodeIdSup.ContainsKey(node.Index))
                 {
@@ -1330,7 +1328,7 @@ namespace BATS
             fea_model = new FEAModel(this);
             #region Solve Model
 
-            Model solved_model = new Model();
+            Model solved_model;
 
             if (withRef)
             {
@@ -1388,7 +1386,7 @@ namespace BATS
 
                     foreach (Element element in strip.FlatteningModel.elements.Values)
                     {
-                        if ((element as Membrane) != null)
+                        if (element is Membrane)
                         {
                             Membrane ele = this.elements[element.UniqueId] as Membrane;
                             // Initial stress is set to zero for membranes. For trusses, the
