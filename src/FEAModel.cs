@@ -360,7 +360,7 @@ namespace BATS
             }
             this.refNodes = refnodes.ToArray();
 
-            int cont = 0;
+            int elementId = 0;
             // One 18-entry zero array is shared by every element result and reaction, larger than
             // the 12 and 6 slots marshalled.
             double[] undef = new double[18];
@@ -370,10 +370,10 @@ namespace BATS
                 int[] nodeIds = new int[0];
                 int[] nodeRefIds = new int[3];
                 double[] prestress = new double[0];
-                double[] props1 = new double[0];
-                double[] props2 = new double[0];
-                double[] props3 = new double[0];
-                int[] opt1 = new int[0];
+                double[] material = new double[0];
+                double[] crossSection = new double[0];
+                double[] elementData = new double[0];
+                int[] elementOptions = new int[0];
                 int type = -1;
 
                 // Truss
@@ -386,10 +386,10 @@ namespace BATS
                     // The cast throws InvalidCastException if a truss carries a non-isotropic
                     // material.
                     var mat = (Materials.IsoMaterial)truss.Material;
-                    props1 = new double[] { mat.E, mat.pk, 0, 0, 0, 0 };
-                    props2 = new double[] { truss.CrossSection.A, 0, 0, 0 };
-                    props3 = new double[3];
-                    opt1 = new int[] { truss.type, 0, 0 };
+                    material = new double[] { mat.E, mat.pk, 0, 0, 0, 0 };
+                    crossSection = new double[] { truss.CrossSection.A, 0, 0, 0 };
+                    elementData = new double[3];
+                    elementOptions = new int[] { truss.type, 0, 0 };
                     type = 0;
 
                     Nelem[0]++;
@@ -399,24 +399,24 @@ namespace BATS
                 {
                     nodeIds = membrane.Nodes.Select(x => x.Index).ToArray();
                     prestress = membrane.initial_stress;
-                    // mod in element_data tells the solver which material layout props1 uses: 0
+                    // mod in element_data tells the solver which layout the material values use: 0
                     // isotropic, 1 orthotropic.
                     int mod = 0;
                     switch (membrane.Material)
                     {
                         case Materials.IsoMaterial mat:
-                            props1 = new double[] { mat.E, mat.mi, 0, 0, 0, mat.pk };
+                            material = new double[] { mat.E, mat.mi, 0, 0, 0, mat.pk };
                             break;
                         case Materials.OrthoMaterial mat:
-                            props1 = new double[] { mat.E1, mat.f1k, mat.E2, mat.f2k, mat.G, mat.pk };
+                            material = new double[] { mat.E1, mat.f1k, mat.E2, mat.f2k, mat.G, mat.pk };
                             mod = 1;
                             break;
                         default:
                             break;
                     }
-                    props2 = new double[] { membrane.thickness, 0, 0, 0 };
-                    props3 = new double[] { membrane.fiber_angle, membrane.pressure, mod };
-                    opt1 = new int[] { membrane.wrinkle_active ? 1 : 0, 0, 0 };
+                    crossSection = new double[] { membrane.thickness, 0, 0, 0 };
+                    elementData = new double[] { membrane.fiber_angle, membrane.pressure, mod };
+                    elementOptions = new int[] { membrane.wrinkle_active ? 1 : 0, 0, 0 };
 
                     // Triangles get -1 as a fourth node so the array fills the 4-slot layout;
                     // quads pass through as they are.
@@ -439,10 +439,10 @@ namespace BATS
                     }
                     prestress = new double[] { beam.S0, 0, 0 };
                     var mat = (Materials.IsoMaterial)beam.Material;
-                    props1 = new double[] { mat.E, mat.G, 0, 0, 0, 0 };
-                    props2 = new double[] { beam.CrossSection.A, beam.CrossSection.Iy, beam.CrossSection.Iz, beam.CrossSection.It };
-                    props3 = new double[] { beam.z_orientation.X, beam.z_orientation.Y, beam.z_orientation.Z };
-                    opt1 = new int[] { 0, 0, 0 };
+                    material = new double[] { mat.E, mat.G, 0, 0, 0, 0 };
+                    crossSection = new double[] { beam.CrossSection.A, beam.CrossSection.Iy, beam.CrossSection.Iz, beam.CrossSection.It };
+                    elementData = new double[] { beam.z_orientation.X, beam.z_orientation.Y, beam.z_orientation.Z };
+                    elementOptions = new int[] { 0, 0, 0 };
 
                     // A beam with 3 nodes is type 2; any other node count is type 3.
                     type = beam.Nodes.Length == 3 ? 2 : 3;
@@ -454,12 +454,12 @@ namespace BATS
                 // Reads the refNodes field filled just above, so elements carry their own
                 // reference ids only when the model has reference nodes.
                 if (refNodes.Length != 0)
-                    elements.Add(new ElementParser(nodeIds, nodeRefIds, cont, prestress, props1, props2, props3, opt1, type));
+                    elements.Add(new ElementParser(nodeIds, nodeRefIds, elementId, prestress, material, crossSection, elementData, elementOptions, type));
                 else
-                    elements.Add(new ElementParser(nodeIds, cont, prestress, props1, props2, props3, opt1, type));
-                elementResults.Add(new ElementResultParser(cont, undef, undef));
+                    elements.Add(new ElementParser(nodeIds, elementId, prestress, material, crossSection, elementData, elementOptions, type));
+                elementResults.Add(new ElementResultParser(elementId, undef, undef));
 
-                cont++;
+                elementId++;
             }
             this.elements = elements.ToArray();
             this.elements_results = elementResults.ToArray();
