@@ -44,28 +44,28 @@ namespace BATS
       var inDisp = new Vector3d
       {
       };
-      var inDispCond = true;
-      var inDispCond2 = true;
-      var inDispCond3 = true;
-      var inDispCond4 = true;
-      var inDispCond5 = true;
-      var inDispCond6 = true;
+      var inDispCondX = true;
+      var inDispCondY = true;
+      var inDispCondZ = true;
+      var inRotCondX = true;
+      var inRotCondY = true;
+      var inRotCondZ = true;
       // Procceding information from input
 
       if (!DA.GetData(0, ref inSupp)) { return; }
       if (!DA.GetData(1, ref inDisp)) { return; }
-      if (!DA.GetData(2, ref inDispCond)) { return; }
-      if (!DA.GetData(3, ref inDispCond2)) { return; }
-      if (!DA.GetData(4, ref inDispCond3)) { return; }
-      if (!DA.GetData(5, ref inDispCond4)) { return; }
-      if (!DA.GetData(6, ref inDispCond5)) { return; }
-      if (!DA.GetData(7, ref inDispCond6)) { return; }
+      if (!DA.GetData(2, ref inDispCondX)) { return; }
+      if (!DA.GetData(3, ref inDispCondY)) { return; }
+      if (!DA.GetData(4, ref inDispCondZ)) { return; }
+      if (!DA.GetData(5, ref inRotCondX)) { return; }
+      if (!DA.GetData(6, ref inRotCondY)) { return; }
+      if (!DA.GetData(7, ref inRotCondZ)) { return; }
 
 
 
       // Order is translations X, Y, Z, then rotations X, Y, Z; true means that degree of freedom
       // is fixed.
-      var cond = new[] { inDispCond, inDispCond2, inDispCond3, inDispCond4, inDispCond5, inDispCond6 };
+      var cond = new[] { inDispCondX, inDispCondY, inDispCondZ, inRotCondX, inRotCondY, inRotCondZ };
 
       // Index -1 marks a support not yet matched to a model node.
       var isupp = new Supp(inSupp, -1, inPlane, inDisp, cond);

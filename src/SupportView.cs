@@ -71,7 +71,7 @@ namespace BATS
 
       // Defining variables and retrieving from input
 
-      var element_type = 0;
+      var decomposition = 0;
 
 
       var scale = 0.0;
@@ -82,7 +82,7 @@ namespace BATS
 
       if (!DA.GetData(0, ref model_gh))
       { return; }
-      if (!DA.GetData(1, ref element_type))
+      if (!DA.GetData(1, ref decomposition))
       { return; }
       if (!DA.GetData(2, ref scale))
       { return; }
@@ -112,7 +112,7 @@ namespace BATS
         // Arrows start at the displaced support position.
         var pt = sup.Point + disp;
 
-        if (element_type == 0)
+        if (decomposition == 0)
         {
 
           var plane = Plane.WorldXY;
@@ -140,7 +140,7 @@ namespace BATS
           // Outputs the unscaled reaction; a scale of 0 would give a division by zero here.
           magnitudes.Add(vector / scale);
         }
-        else if (element_type == 1)
+        else if (decomposition == 1)
         {
 
           var plane = Plane.WorldXY;

@@ -76,8 +76,8 @@ namespace BATS
                 typeList.CreateAttributes();
                typeList.NickName = "Type";
                 typeList.ListItems.Clear();
-                // These values must match the sample branches in SolveInstance: 0 plain, 1 stress,
-                // 2 force, 3 displacement.
+                // These values must match the result type branches in SolveInstance: 0 plain,
+                // 1 stress, 2 force, 3 displacement.
                 typeList.ListItems.Add(new GH_ValueListItem("None", "0"));
                 typeList.ListItems.Add(new GH_ValueListItem("Stresses", "1"));
                 typeList.ListItems.Add(new GH_ValueListItem("Forces", "2"));
@@ -104,14 +104,14 @@ namespace BATS
             colors = new List<Color>();
             meshes = new List<Mesh>();
 
-            int sample = 0;
+            int resultType = 0;
             width = 0;
 
             // get data
             GH_Model m = new GH_Model();
             // Each input is required; a missing value ends the solve and leaves all outputs empty.
             if (!DA.GetData(0, ref m)) { return; }
-            if (!DA.GetData(1, ref sample)) { return; }
+            if (!DA.GetData(1, ref resultType)) { return; }
             if (!DA.GetData(2, ref width)) { return; }
             m.Duplicate();
             Model m1 = m.Value;
@@ -125,7 +125,7 @@ namespace BATS
             List<double> values = new List<double>();
 
             // Plain mode sets only the line output, all dark green, with no legend or average.
-            if (sample == 0)
+            if (resultType == 0)
             {
 
 
@@ -142,7 +142,7 @@ namespace BATS
                 return;
             }
 
-            if (sample == 3)
+            if (resultType == 3)
             {
                 foreach (Truss tr in m1.elements.Values.OfType<Truss>())
                 {
@@ -190,7 +190,7 @@ namespace BATS
             double totalLength = 0;
             double averageV = 0;
 
-            if (sample == 1)
+            if (resultType == 1)
             {
                 foreach (Truss tr in m1.elements.Values.OfType<Truss>())
                 {
@@ -220,7 +220,7 @@ namespace BATS
 
 
             }
-            if (sample==2)
+            if (resultType==2)
             {
                 foreach (Truss tr in m1.elements.Values.OfType<Truss>())
                 {
