@@ -142,31 +142,29 @@ namespace BATS
 
             var patches = model.linearPatches.Values.OfType<BeamPatch>().ToList();
 
-            var elements = model.elements.Values.OfType<Beam>().ToList();
-         
-            // One array of values per patch, in the same order as patches, so quad[i] matches
-            // patches[i] below.
-            var quad = patches.Select(bP=> DisplayUtils.ColoredMeshPatchValues(bP,directionEnum,resultEnum)).ToList();
+            // One array of values per patch, in the same order as patches, so patchValues[i]
+            // matches patches[i] below.
+            var patchValues = patches.Select(bP=> DisplayUtils.ColoredMeshPatchValues(bP,directionEnum,resultEnum)).ToList();
         
-            var allValues = quad.SelectMany(a=>a).ToList();
+            var allValues = patchValues.SelectMany(a=>a).ToList();
         
             // A model with no beam patches has no values and gives no output.
             if (allValues.Count == 0) return;
             var searchInterval = new Interval(allValues.Min(), allValues.Max());
         
-            for (int i = 0; i < quad.Count; i++) 
+            for (int i = 0; i < patchValues.Count; i++) 
             {
-                var curve = patches[i];
+                var patch = patches[i];
                 
                 // All meshes share one interval, so a colour means the same value across every
                 // patch.
-                var mesh = DisplayUtils.ColoredMeshFromPatch(curve, quad[i], curve.CrossSection, searchInterval);
+                var mesh = DisplayUtils.ColoredMeshFromPatch(patch, patchValues[i], patch.CrossSection, searchInterval);
 
                 meshes.Add(mesh);
 
             }
         
-            var legendValues1 = new List<double>();
+            var legendValues = new List<double>();
             double aux = 0;
             // The trial build shows only three legend classes instead of all eleven.
             var nColors = BATS.Misc.TrialHandler.IsTrialActive ? 3 : 11;
@@ -176,17 +174,17 @@ namespace BATS
         
             for (int i = 0; i < nColors; i++)
             {
-                legendValues1.Add(aux * searchInterval.Length + searchInterval.T0);
+                legendValues.Add(aux * searchInterval.Length + searchInterval.T0);
                 aux += step;
             }
 
             // Reversed so the legend lists values from highest to lowest, matching colour order,
             // where the first colour maps to the maximum.
-            legendValues1.Reverse();
+            legendValues.Reverse();
         
             // The three trial colours are the first, middle and last of the eleven, so they still
             // span the full scale.
-            var legendValues2 = BATS.Misc.TrialHandler.IsTrialActive 
+            var legendColors = BATS.Misc.TrialHandler.IsTrialActive 
                 ? new List<Color>() {
                     DisplayUtils.StandardColors.First(),
                     DisplayUtils.StandardColors[5],
@@ -197,8 +195,8 @@ namespace BATS
 
             // output
             DA.SetDataList(0, meshes);
-            DA.SetDataList(2, legendValues1);
-            DA.SetDataList(1, legendValues2);
+            DA.SetDataList(2, legendValues);
+            DA.SetDataList(1, legendColors);
 
         }
 
