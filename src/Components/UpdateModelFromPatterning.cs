@@ -66,7 +66,6 @@ namespace BATS.Components
             bool planify = planes.Count() == meshes.Count();
 
             int pointer = 0;
-            int iterator = 0;
             foreach (Guid key in membraneKEYS)
             {
                 // The indexer throws KeyNotFoundException if an ID is not in membranePatches.
@@ -80,14 +79,12 @@ namespace BATS.Components
 
                     if (planify)
                     {
-                        strip.MeshPlane = planes.get_DataList(iterator)[s].Value;
+                        strip.MeshPlane = planes.get_DataList(pointer)[s].Value;
                     }
                     patch.strips.Add(strip);
                 }                
 
-                // Both counters advance together, so both always index the branch of the current
-                // ID.
-                iterator++;
+                // The counter indexes the mesh and plane branches of the current ID.
                 pointer++;
             }
 

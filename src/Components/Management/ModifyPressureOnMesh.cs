@@ -57,11 +57,11 @@ namespace BATS.Components.Management
             // throws when the index runs past its end.
             for (int i = 0; i < ids.Count; i++)
             {
-                string id2 = ids[i];
+                string id = ids[i];
                 double p = pressures[i];
 
                 // Guid.Parse throws on text that is not a GUID.
-                bool exists = m.membranePatches.TryGetValue(Guid.Parse(id2), out Elements.MembranePatch temp);
+                bool exists = m.membranePatches.TryGetValue(Guid.Parse(id), out Elements.MembranePatch patch);
 
                 // An unknown id stops the loop and outputs the unchanged input model, dropping any
                 // changes already made to the clone.
@@ -72,11 +72,11 @@ namespace BATS.Components.Management
                 }
                 // Only elements that are Membrane take the value; other element kinds in the patch
                 // are left as they are.
-                foreach (Guid guid in temp.elementsIds)
+                foreach (Guid guid in patch.elementsIds)
                 {
                     if (m.elements[guid] is Elements.Membrane membrane)
                     {
-                        membrane.pressure = pressures[i];
+                        membrane.pressure = p;
                         // The single wrinkle flag is applied to every listed patch.
                         membrane.wrinkle_active = wrinkle;
                     }
