@@ -31,7 +31,7 @@ namespace BATS
     {
       // The first three entries are taken as forces and the next three as moments; a shorter array
       // leaves the moment array short or empty.
-      force_reactions = react.Skip(0).Take(3).ToArray();
+      force_reactions = react.Take(3).ToArray();
       moment_reactions = react.Skip(3).Take(3).ToArray();
     }
 

@@ -75,12 +75,12 @@ namespace BATS.Elements
         }
 
         /// <summary>
-        /// The nodes array needs at least two points, since the result arrays are sized
+        /// The points array needs at least two points, since the result arrays are sized
         /// Points.Length - 1 and RefPlane reads Points[1].
         /// </summary>
-        public Beam(string ID, Point3d[] nodes, Materials.Material mat, CrosSec.CroSec crosec, Vector3d orientation) : base(ID, mat, crosec)
+        public Beam(string ID, Point3d[] points, Materials.Material mat, CrosSec.CroSec crosec, Vector3d orientation) : base(ID, mat, crosec)
         {
-            this.Points = nodes;
+            this.Points = points;
             this.Rotations = new Vector3d[Points.Length];
             Normal = new Vector3d[Points.Length - 1];
             Moment = new Vector3d[Points.Length - 1];

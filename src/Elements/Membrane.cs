@@ -372,7 +372,7 @@ namespace BATS.Elements
         public void ElementFromNodes()
         {
             // Average of the nodal stresses
-            double[] novelStress = new double[3];
+            double[] newStress = new double[3];
 
             foreach (var node in Nodes)
             {
@@ -380,11 +380,11 @@ namespace BATS.Elements
                 {
                     // Each node contributes 1/Nodes.Length of its stress, giving the average nodal
                     // stress.
-                    novelStress[i] += node.NodalStress[i] / Nodes.Length;
+                    newStress[i] += node.NodalStress[i] / Nodes.Length;
                 }
             }
 
-            stress = novelStress;
+            stress = newStress;
 
             // If any component is NaN, all three are reset to zero, so the principal values stay
             // finite.

@@ -70,8 +70,7 @@ namespace BATS.Elements
                 flatMesh.Normals.ComputeNormals();
                 foreach (var normal in flatMesh.Normals)
                 {
-                    var nn = (Vector3d)normal;
-                    normalGuide += nn;
+                    normalGuide += normal;
                 }
                 // If the normals cancel out, the guide stays zero and the derived plane axis
                 // becomes degenerate.
@@ -107,7 +106,7 @@ namespace BATS.Elements
 
         public Plane BoxPlaneAligned(Box box, Vector3d normalGuide)
         {
-            var normal = Vector3d.Unset;
+            var longAxis = Vector3d.Unset;
             var midAxis = Vector3d.Unset;
 
             var dx = box.X.Length;
@@ -117,23 +116,23 @@ namespace BATS.Elements
             // The longest box axis becomes the plane's first axis; on ties, later axes win.
             if (dx > dy && dx > dz)
             {
-                normal = box.Plane.XAxis;
+                longAxis = box.Plane.XAxis;
             }
             else if (dy > dz)
             {
-                normal = box.Plane.YAxis;
+                longAxis = box.Plane.YAxis;
             }
             else
             {
-                normal = box.Plane.ZAxis;
+                longAxis = box.Plane.ZAxis;
             }
             if (normalGuide.Z < 0) normalGuide = normalGuide * -1;
 
             // The second axis is perpendicular to the long axis and the averaged normal, so the
             // plane contains the long axis and lies across the mesh normal.
-            midAxis = Vector3d.CrossProduct(normal, normalGuide);
+            midAxis = Vector3d.CrossProduct(longAxis, normalGuide);
 
-            var plane = new Plane(box.Center, normal, midAxis);
+            var plane = new Plane(box.Center, longAxis, midAxis);
             return plane;
         }
 
@@ -170,7 +169,7 @@ namespace BATS.Elements
 
             Model model = new Model();
             model.nodes = meshNodes;
-            model.refNodes = (MeshInPlace).Vertices.ToPoint3dArray().Select(pt => new Node(pt)).ToList();
+            model.refNodes = MeshInPlace.Vertices.ToPoint3dArray().Select(pt => new Node(pt)).ToList();
             model.elements = elements.ToDictionary(element => element.UniqueId, element => element);
             foreach (Membrane membrane in model.elements.Values)
             {
