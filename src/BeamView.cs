@@ -100,10 +100,8 @@ namespace BATS
                 document.AddObject(valueList, false, int.MaxValue);
                 Params.Input[2].AddSource(valueList);
 
-                {
-                    var x = Params.Input[2].Attributes.Pivot;
-                    valueList.Attributes.Pivot = new PointF(x.X - 120, x.Y - 11);
-                }
+                var x = Params.Input[2].Attributes.Pivot;
+                valueList.Attributes.Pivot = new PointF(x.X - 120, x.Y - 11);
 
             }
         }

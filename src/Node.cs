@@ -16,23 +16,17 @@ namespace BATS
 
     public Node(Point3d Point)
     {
-      {
-        this.Point = Point;
-      }
+      this.Point = Point;
     }
     public Node(Point3d Point, int Index)
     {
-      {
-        this.Point = Point;
-        this.Index = Index;
-        haveRot = 0;
-      }
+      this.Point = Point;
+      this.Index = Index;
+      haveRot = 0;
     }
     public Node(int Index)
     {
-      {
-        this.Index = Index;
-      }
+      this.Index = Index;
     }
     public Point3d Point { get; set; }
     public Point3d RefPoint { get; set; }

@@ -30,15 +30,9 @@ namespace BATS
     protected override void SolveInstance(IGH_DataAccess DA)
     {
       // Defining variables
-      var iPoint = new Point3d
-      {
-      };
-      var iLoad = new Vector3d
-      {
-      };
-      var iMoment = new Vector3d
-      {
-      };
+      var iPoint = new Point3d();
+      var iLoad = new Vector3d();
+      var iMoment = new Vector3d();
       // Procceding information from input
 
       if (!DA.GetData(0, ref iPoint)) { return; }

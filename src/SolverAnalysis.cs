@@ -34,9 +34,7 @@ namespace BATS
     protected override void SolveInstance(IGH_DataAccess DA)
     {
       // Defining variable to input
-      var iModel = new GH_Model
-      {
-      };
+      var iModel = new GH_Model();
       var iOpt = new GH_Options();
 
       // Procceding information from input to model

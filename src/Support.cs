@@ -34,16 +34,10 @@ namespace BATS
     protected override void SolveInstance(IGH_DataAccess DA)
     {
       // Defining variables
-      var inSupp = new Point3d
-      {
-      };
+      var inSupp = new Point3d();
       // The plane is never read from an input, so every support gets a default Plane.
-      var inPlane = new Plane
-      {
-      };
-      var inDisp = new Vector3d
-      {
-      };
+      var inPlane = new Plane();
+      var inDisp = new Vector3d();
       var inDispCondX = true;
       var inDispCondY = true;
       var inDispCondZ = true;

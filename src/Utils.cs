@@ -47,12 +47,10 @@ namespace BATS
             // With no shear the formula divides by zero; its limit is pi/2 when s[0] is the larger
             // normal stress and 0 when s[1] is.
             if (s[2] == 0) return s[0] >= s[1] ? Math.PI / 2 : 0;
-            {
-                double t = -(-s[0] + s[1] + Math.Sqrt(4 * s[2] * s[2] + Math.Pow(s[0] - s[1], 2))) / (2 * s[2]);
-                double rt = 1.0 / (Math.Sqrt(1 + t * t));
-                double angle = Math.Atan2(rt, t * rt);
-                return angle;
-            }
+            double t = -(-s[0] + s[1] + Math.Sqrt(4 * s[2] * s[2] + Math.Pow(s[0] - s[1], 2))) / (2 * s[2]);
+            double rt = 1.0 / (Math.Sqrt(1 + t * t));
+            double angle = Math.Atan2(rt, t * rt);
+            return angle;
         }
         public static int[] VerticesfromFace(MeshFace mf)
         {
