@@ -217,8 +217,8 @@ namespace BATS
             this.damping_mode = 0;
 
             this.damping_factor = 0.1;
-            this.mass_tuning = 3;
-            this.mass_update = 1;
+            this.mass_tuning = (int)MassTuningOption.MassTuning;
+            this.mass_update = (int)MassUpdateOption.KEUpdate;
             this.artificial_gyration_radius = 1;
 
             this.beta = 0.25;

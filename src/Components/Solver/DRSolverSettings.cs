@@ -45,10 +45,10 @@ namespace BATS.Components.Solver
             pManager.AddIntegerParameter("Solver Iterations", "Iter", "Maximum iterations for the solver.", GH_ParamAccess.item, 1000);
             pManager.AddNumberParameter("Maximum error", "Error", "Maximum allowed max nodal force of the residual vector.", GH_ParamAccess.item, 0.001);
             pManager.AddNumberParameter("Translation Non Linear Factor", "TFactor", "Non linear safety factor to time-step in DRM.", GH_ParamAccess.item, 1.1);
-            // The default 3 must stay a defined MassTuningOption value, because the integer is
-            // cast to the enum without a range check.
-            pManager.AddIntegerParameter("Mass Tuning Type", "MT", "Mass Tuning option.", GH_ParamAccess.item, 3);
-            pManager.AddIntegerParameter("Mass Update", "MU", "Mass update option.", GH_ParamAccess.item, 1);
+            // The default must stay a defined MassTuningOption value, because the integer is cast
+            // to the enum without a range check.
+            pManager.AddIntegerParameter("Mass Tuning Type", "MT", "Mass Tuning option.", GH_ParamAccess.item, (int)MassTuningOption.MassTuning);
+            pManager.AddIntegerParameter("Mass Update", "MU", "Mass update option.", GH_ParamAccess.item, (int)MassUpdateOption.KEUpdate);
             pManager.AddNumberParameter("Artificial radius of gyration", "Rg", "Artigifical radius of gyration to be used in the beam elements.", GH_ParamAccess.item, 1.0);
             pManager.AddIntegerParameter("Load Steps", "LS", "Load Steps to assign to solver", GH_ParamAccess.item, 1);
             pManager.AddBooleanParameter("Report", "R", "Non linear safety factor for rotations to guarantee convengence", GH_ParamAccess.item, false);
