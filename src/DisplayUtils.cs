@@ -301,8 +301,6 @@ namespace BATS
             Mesh mesh = new Mesh();
 
 
-            var valuesOrdered = values.OrderBy(x => x);
-
             var crossSecShape = crossSection.GetShape();
 
             // Same length guard as ColoredMeshFromQuadInterp, so a two-value array from a single
