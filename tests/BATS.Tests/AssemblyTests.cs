@@ -17,7 +17,7 @@ using Xunit;
 
 namespace BATS.Tests
 {
-    /// <summary>The jobs of issue 2: cross sections, material, patches, supports, loads, assembly, settings and management.</summary>
+    /// <summary>The assembly jobs: cross sections, material, patches, supports, loads, assembly, settings and management.</summary>
     public class AssemblyTests
     {
         [Fact]

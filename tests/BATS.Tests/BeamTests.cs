@@ -14,7 +14,7 @@ using static BATS.Tests.SolverTests;
 
 namespace BATS.Tests
 {
-    /// <summary>Beams (issue 4): 6-DOF nodes in Solve Analysis, Beam View and Beam Centerline.</summary>
+    /// <summary>Beams: 6-DOF nodes in Solve Analysis, Beam View and Beam Centerline.</summary>
     public class BeamTests
     {
         const double E = 2e11, G = E / 2.6, L = 2;

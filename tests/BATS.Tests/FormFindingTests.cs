@@ -8,7 +8,7 @@ using static BATS.Tests.AssemblyTests;
 
 namespace BATS.Tests
 {
-    /// <summary>Solve Form Finding (issue 5): the natural force density method in BATS++.</summary>
+    /// <summary>Solve Form Finding: the natural force density method in BATS++.</summary>
     public class FormFindingTests
     {
         /// <summary>Four cables of force s A = 100 from the anchors (+-2, 0, 0), (0, +-2, 0) to a free centre loaded with 40 down.</summary>

@@ -17,7 +17,7 @@ using static BATS.Tests.SolverTests;
 
 namespace BATS.Tests
 {
-    /// <summary>The patterning chain (issue 6): strips, flattening with compensation, and the assembly solve.</summary>
+    /// <summary>The patterning chain: strips, flattening with compensation, and the assembly solve.</summary>
     public class PatterningTests
     {
         /// <summary>The faces of a mesh whose centres lie in the band lo &lt;= y &lt; hi, as a mesh of their own.</summary>

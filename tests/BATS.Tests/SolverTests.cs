@@ -16,7 +16,7 @@ using static BATS.Tests.AssemblyTests;
 
 namespace BATS.Tests
 {
-    /// <summary>Solve Analysis and the result views (issue 3): BATS++ on trusses, cables and membranes.</summary>
+    /// <summary>Solve Analysis and the result views: BATS++ on trusses, cables and membranes.</summary>
     public class SolverTests
     {
         internal static GH_Component DR(GH_Document doc, int iterations = 200000, double error = 1e-6, int loadSteps = 1, bool report = false) =>
