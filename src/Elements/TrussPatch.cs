@@ -143,28 +143,28 @@ namespace BATS.Elements
 
                 double getTrussStress(List<int[]> nearestPoints, Point3d[] endPoints)
                 {
-                    double stresses_ = 0;
-                    double length_ = 0;
+                    double weightedStress = 0;
+                    double totalWeight = 0;
                     for (int i = 0; i < nearestPoints.Count; i++)
                     {
                         for (int j = 0; j < nearestPoints[i].Length; j++)
                         {
-                            double weight = oldPoints[nearestPoints[i][j]].DistanceTo(endPoints[i]);
+                            double distance = oldPoints[nearestPoints[i][j]].DistanceTo(endPoints[i]);
                             
                             // An end lying within tolerance of an old vertex takes that vertex's
                             // stress directly, with no inverse-distance weighting.
-                            if (weight < tolerance)
+                            if (distance < tolerance)
                             {
                                 return stresses[nearestPoints[i][j]];
                             }
                             // Inverse-distance weights: distances 1 and 3 to stresses 30 and 60
                             // give (30 + 20) / (1 + 1/3) = 37.5.
-                            stresses_ += stresses[nearestPoints[i][j]] / weight;
-                            length_ += 1 / weight;
+                            weightedStress += stresses[nearestPoints[i][j]] / distance;
+                            totalWeight += 1 / distance;
                         }
                     }
-                    stresses_ /= length_;
-                    return stresses_;
+                    weightedStress /= totalWeight;
+                    return weightedStress;
                 }
 
                 truss.stress = getTrussStress(nearestPointsIndice, trussPoints);
