@@ -67,7 +67,7 @@ namespace BATS.Components.Solver
         {
             int n_iterations = 1;
             double max_error = 0.0001;
-            double time_step = 1.0;
+            double non_linear_factor = 1.0;
             bool report = false;
             int mass_tuning = 0;
             int mass_update = 0;
@@ -76,7 +76,7 @@ namespace BATS.Components.Solver
 
             if (!DA.GetData(0, ref n_iterations)) return;
             if (!DA.GetData(1, ref max_error)) return;
-            if (!DA.GetData(2, ref time_step)) return;
+            if (!DA.GetData(2, ref non_linear_factor)) return;
             if (!DA.GetData(3, ref mass_tuning)) return;
             if (!DA.GetData(4, ref mass_update)) return;
             if (!DA.GetData(5, ref artifical_radius_gyration)) return;
@@ -89,7 +89,7 @@ namespace BATS.Components.Solver
                 type: SolverType.DynamicRelaxation,
                 iterations: n_iterations,
                 error: max_error,
-                nlFactor: time_step,
+                nlFactor: non_linear_factor,
                 masstuning: (MassTuningOption)mass_tuning,
                 update: (MassUpdateOption)mass_update,
                 report,
