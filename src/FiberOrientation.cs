@@ -53,8 +53,8 @@ namespace BATS
         vert_faces.Add(new List<int>());
       }
 
-      List<List<List<int>>> neighbours = new List<List<List<int>>>();
-      List<List<int>> vert_neighbourg = new List<List<int>>();
+      List<List<List<int>>> face_edges = new List<List<List<int>>>();
+      List<List<int>> face_neighbours = new List<List<int>>();
       int x = 0;
       // Normals are unified first so that neighbouring faces agree on orientation before
       // directions are carried across shared edges.
@@ -63,15 +63,15 @@ namespace BATS
       {
         // A quad keeps its fourth vertex, so its edges are AB, BC, CD and DA.
         faces.Add(Utils.VerticesfromFace(f).ToList());
-        var AB_BC_CA = new List<List<int>>();
+        var edges = new List<List<int>>();
         for (int k = 0; k < faces[x].Count; k++)
-          AB_BC_CA.Add(new List<int> { faces[x][k], faces[x][(k + 1) % faces[x].Count] });
-        neighbours.Add(AB_BC_CA);
+          edges.Add(new List<int> { faces[x][k], faces[x][(k + 1) % faces[x].Count] });
+        face_edges.Add(edges);
         foreach (var v in faces[x]) vert_faces[v].Add(x);
         x++;
       }
       x = 0;
-      foreach (var face in neighbours)
+      foreach (var face in face_edges)
       {
         var temp_ngb = new List<int>();
         foreach (var ngb in face)
@@ -101,7 +101,7 @@ namespace BATS
           }
         }
         x++;
-        vert_neighbourg.Add(temp_ngb);
+        face_neighbours.Add(temp_ngb);
       }
 
       // Beginning of cycle
@@ -131,7 +131,7 @@ namespace BATS
           var AB_x_normal = Vector3d.CrossProduct(AB_, f_normal);
 
           var Ed_from = Deds[face];
-          foreach (int near_face in vert_neighbourg[face])
+          foreach (int near_face in face_neighbours[face])
           {
             if (!Processedfaces.Contains(near_face))
             {
