@@ -98,7 +98,7 @@ namespace RhinoOBBComputation
                 centroid += points[i];
             }
             // Divides by N, which is safe because the caller guarantees N ≥ 3.
-            centroid /= (double)points.Length;
+            centroid /= points.Length;
             return centroid;
         }
 
