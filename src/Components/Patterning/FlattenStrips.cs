@@ -63,7 +63,7 @@ namespace BATS.Components.Patterning
             displayMesh = new Mesh();
 
             GH_Model model = new GH_Model();
-            GH_Options options = new GH_Options(); ;
+            GH_Options options = new GH_Options();
 
             if (!DA.GetData(0, ref model)) return;
             if (!DA.GetData(1, ref options)) return;

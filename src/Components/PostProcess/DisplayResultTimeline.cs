@@ -58,7 +58,7 @@ namespace BATS.Components.PostProcess
                 // Turning animation off rewinds playback to the first iteration.
                 if (!animate)
                     index = 0;
-            };
+            }
 
             string path = "";
             int id = index;
@@ -67,7 +67,7 @@ namespace BATS.Components.PostProcess
             double time_update = 0.0;
             if (!DA.GetData(0, ref model)) return;
             if (!DA.GetData(1, ref path)) return;
-            if (!DA.GetData(2, ref load)) return; ;
+            if (!DA.GetData(2, ref load)) return;
             // During animation the Id input is ignored and the stored index drives playback.
             if (!animate && !DA.GetData(3, ref id)) return;
             if (!DA.GetData(5, ref time_update)) return;

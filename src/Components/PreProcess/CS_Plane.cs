@@ -21,7 +21,7 @@ namespace BATS.Components.PreProcess
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {
-            pManager.AddParameter(new Param_CroSec(), "CroSec", "CS", "Cross Section", GH_ParamAccess.list); ;
+            pManager.AddParameter(new Param_CroSec(), "CroSec", "CS", "Cross Section", GH_ParamAccess.list);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
