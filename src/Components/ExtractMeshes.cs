@@ -43,7 +43,7 @@ namespace BATS.Components
             Model m = model.Value;
 
             List<Mesh> meshes = new List<Mesh>();
-            List<string> names = new List<string>();
+            List<string> patchIds = new List<string>();
 
             // Both lists are filled in one loop, so index i refers to the same patch in each.
             // Strip mesh branches downstream must follow this order.
@@ -52,11 +52,11 @@ namespace BATS.Components
                 meshes.Add(memPatch.mesh);
                 // Written as text; the downstream component turns it back into a Guid with
                 // Guid.Parse.
-                names.Add(memPatch.UniqueId.ToString());
+                patchIds.Add(memPatch.UniqueId.ToString());
             }
 
             DA.SetDataList(0, meshes);
-            DA.SetDataList(1, names);
+            DA.SetDataList(1, patchIds);
         }
 
         protected override System.Drawing.Bitmap Icon => Properties.Resources.ExtractMesh;

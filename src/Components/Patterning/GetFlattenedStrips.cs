@@ -64,15 +64,15 @@ namespace BATS.Components.Patterning
             List<Mesh> flatten_meshes = new List<Mesh>();
             List<Plane> flattened_meshes_plane = new List<Plane>();
 
-            IEnumerable<Elements.MembranePatch> membranesToFlatten;
+            IEnumerable<Elements.MembranePatch> membranesToRead;
             // With no ids every patch is used; otherwise each id must parse as a Guid and exist in
             // the model, or the lookup throws.
             if (membraneIds == null || membraneIds.Count == 0)
-                membranesToFlatten = m.membranePatches.Values;
+                membranesToRead = m.membranePatches.Values;
             else
-                membranesToFlatten = membraneIds.Select(id => m.membranePatches[Guid.Parse(id)]);
+                membranesToRead = membraneIds.Select(id => m.membranePatches[Guid.Parse(id)]);
 
-            foreach (var membrane in membranesToFlatten)
+            foreach (var membrane in membranesToRead)
             {
                 // Planes and meshes are added together so index k of both outputs refers to the
                 // same strip.
