@@ -241,9 +241,9 @@ namespace BATS
 
             // Mirror of the start, extrapolating the patch end from the last midpoint through the
             // last inner joint.
-            var midl = ((Truss)trussPatch.elements[nElements -1]).GetValue(direction, result, 0.5);
-            var firstl = Utils.interpolate(1, 0.5, 0, midl, values[nElements - 1]);
-            values[nElements] = firstl;
+            var midLast = ((Truss)trussPatch.elements[nElements -1]).GetValue(direction, result, 0.5);
+            var last = Utils.interpolate(1, 0.5, 0, midLast, values[nElements - 1]);
+            values[nElements] = last;
 
             return values;
         }
@@ -284,9 +284,9 @@ namespace BATS
             var first = Utils.interpolate(0, 0.5, 1, mid, values[1]);
             values[0] = first;
 
-            var midl = ((Beam)beamPatch.elements[nElements -1]).GetValue(direction, result, 0.5);
-            var firstl = Utils.interpolate(1, 0.5, 0, midl, values[nElements - 1]);
-            values[nElements] = firstl;
+            var midLast = ((Beam)beamPatch.elements[nElements -1]).GetValue(direction, result, 0.5);
+            var last = Utils.interpolate(1, 0.5, 0, midLast, values[nElements - 1]);
+            values[nElements] = last;
 
             return values;
         }
